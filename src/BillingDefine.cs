@@ -56,6 +56,17 @@ public class BillingStringKeys
 
 #endregion
 
+#region Action
+
+// The names are sent as the "action" field and compared with the native reply.
+public enum BillingAction
+{
+	Init,
+	Purchase,
+}
+
+#endregion
+
 #region Billing Param
 
 public class BillingParam

@@ -13,7 +13,13 @@ public class BonusEvent : InGrid
         Gold,
         Score,
         Time,
-        End
+        End,
+        // Other names the callers use for these kinds.
+        Max = End,
+        GOLD = Gold,
+        Left = Score,       // the frog bonus, LevelInfo.Frog_Score
+        RANDOM = Score,     // the random box bonus, LevelInfo.Box_Score
+        AddTime = Time,     // LevelInfo.Plus_Time seconds
     }
 
     private List<UISprite> spriteList = new List<UISprite>();

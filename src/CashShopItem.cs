@@ -33,7 +33,7 @@ public class CashShopItem : InGrid
         Info_ = info;
 
         GameObject goClickUp = base.gameObject.Get("btnBuy");
-        UIPanel.BlendMode eBlendMode = UIPanel.BlendMode.Normal;
+        int eBlendMode = 1; // the depth of the image, as GiftShopItem's tooltipDepth
         Vector3 coordinate = new Vector3(-165.0f, 0.0f, 0.0f);
 
         switch (info.Type)

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Xml.Serialization;
-using UnityEngine.SocialPlatforms;
 using System.Security.Cryptography;
 
 public partial class Database : MonoBehaviour

@@ -137,6 +137,16 @@ public static class EvteRix
         return go.transform.Get<C>(s);
     }
     
+    public static C Get<C>(this GameObject go, GameObject child) where C : Component
+    {
+        return child.Get<C>();
+    }
+    
+    public static void SetChildActive(this GameObject go, string s)
+    {
+        go.Get(s).SetActive(true);
+    }
+    
     public static C Add<C>(this GameObject go) where C : Component
     {
         return go.AddComponent<C>();

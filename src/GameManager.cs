@@ -182,6 +182,9 @@ public class GameManager : MonoBehaviour
 		feverStart_ = false;
 		feverStop_ = false;
 		FeverMode = false;
+		// Fever level i starts at combo 10 * i, for 20 s (fever 2 turns sides at 15 s) at 10 * (i + 1) a drop.
+		for ( int i = 1; i <= 5; ++i )
+			feverInfo_[ ( uint )( 10 * i ) ] = new FeverInfo( i, 20f, 10f * ( i + 1 ) );
 		goldTotal_ = goldCountTotal_ = silverCountTotal_ = 0;
 	}
 

@@ -395,7 +395,7 @@ public class Item : MonoBehaviour
 	/// <summary>
 	/// With a touch, that touch follows the item. Without one, the model is shown at once.
 	/// </summary>
-	public void Down (UIItemTouch touch) {
+	public void Down (UIItemTouch touch = null) {
 		rigidbody.useGravity = true;
 		collider.enabled = true;
 		if (touch) {

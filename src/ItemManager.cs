@@ -828,7 +828,7 @@ public class ItemManager : MonoBehaviour
 	/// Reuses an inactive pooled object of this weight or builds a new one with physics parts.
 	/// Throws if the weight is not in the item table.
 	/// </summary>
-	public Transform GenerateItem(int weight, bool isLeft, float drag, float respawnLine)
+	public Transform GenerateItem(int weight, bool isLeft, float drag = cDrag, float respawnLine = cRespawnLine_)
 	{
 		ItemInfo info		= itemInfo_[weight];
 

@@ -170,7 +170,7 @@ public class MobileManager : MonoBehaviour
 		// Scales to 280 wide keeping the aspect. Example: a 560 by 400 capture becomes 280 by 200.
 		int height2 = (int)((float)width2 * (float)capture.height / (float)capture.width);
 		
-		Util.TextureScale(capture, width2, height2);
+		Util.TextureScale(capture, width2, height2, true);
 		
 		
 		byte[] bytes = capture.EncodeToPNG();

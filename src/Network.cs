@@ -1692,6 +1692,12 @@ public class Network : MonoBehaviour
 		}
 	}
 
+	// Invoke looks methods up by name on this object, so SceneMgr's static one is reached from here.
+	private void ExitApplication()
+	{
+		SceneMgr.ExitApplication();
+	}
+
 	private bool UpdateMGMS()
 	{
 		// update alive

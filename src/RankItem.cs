@@ -137,7 +137,7 @@ public class RankItem : InGrid
 		ullGameID_ = user.ullGameID;
 		ucChallengeFlag_ = buddy.ucChallengeFlag;
 		
-		int rank = (int)user.uiWorldScoreRank;
+		uint rank = user.uiWorldScoreRank;
 		if (rank < 4)
 		{
 			rankImage_.gameObject.SetActive(true);

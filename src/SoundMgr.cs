@@ -7,7 +7,18 @@ using System.Collections.Generic;
 // 
 public class SoundMgr : MonoBehaviour
 {
-	public enum Type : byte { BGM, GE, Effect };
+	public enum Type : byte { BGM, GE, Effect,
+		// Other names the callers use for these three kinds.
+		Bgm = BGM,
+		Sfx = BGM,          // plays the title music, SND_BGM_LOGIN_TITLE
+		EFX = GE,
+		Chanel = GE,
+		UI = GE,
+		Voice = GE,         // set with SE by the effect-sound option
+		SE = Effect,
+		Narration = Effect,
+		SND_EFF = Effect,
+	};
 
 	/// <summary>
 	/// Pairs an AudioSource with its category, so the category volume can be applied whenever a
@@ -217,7 +228,7 @@ public class SoundMgr : MonoBehaviour
 			// BGM clips load from Sound/BGM/name. GE and Effect both load from Sound/Effect/name,
 			// so they share files but not caches.
 			case Type.BGM:
-				str = string.Format("Sound/{0}/{1}", type, name);
+				str = string.Format("Sound/BGM/{0}", name);
 				break;
 			default:
 				str = string.Format("Sound/Effect/{0}", name);
@@ -290,6 +301,7 @@ public class SoundMgr : MonoBehaviour
 				vol = 0.6f;
 			break;
 		case Type.GE:
+		case Type.Effect:   // without an object, an effect plays on the shared game-sound source
 			as_Global = asGE;
 			if(vol < 0.0f)
 				vol = 1.0f;
@@ -344,8 +356,7 @@ public class SoundMgr : MonoBehaviour
 		switch (type)
 		{
 		case Type.BGM:
-			// Only BGM loops. Play throws for the Effect type, because SetGlobal returns null for
-			// it.
+			// Only BGM loops.
 			ase.source.loop = true;
 			break;
 		}

@@ -714,3 +714,56 @@ public class NameInfo
         Back = col[count++]; 
     }
 } 
+
+public class WeightInfo
+{
+    public int ID;      // slot in USERGameStopREQ.szWeightUse, so below 8
+    public int WEIGHT;
+
+    public WeightInfo(string[] col)
+    {
+        int count = 0;
+        ID = int.Parse(col[count++]);
+        WEIGHT = int.Parse(col[count++]);
+    }
+}
+
+public class RandomInfo
+{
+    public uint Type;   // 1 = shop item ID in Value, 4 = gold amount in Value
+    public uint Value;
+    public uint Count;
+
+    public RandomInfo(string[] col)
+    {
+        int count = 0;
+        Type = uint.Parse(col[count++]);
+        Value = uint.Parse(col[count++]);
+        Count = uint.Parse(col[count++]);
+    }
+}
+
+public class MissionInfo
+{
+    public uint Num;
+    public uint Goal;
+    public string Desc;     // {0} is the progress and {1} the goal
+
+    public MissionInfo(string[] col)
+    {
+        int count = 0;
+        Num = uint.Parse(col[count++]);
+        Goal = uint.Parse(col[count++]);
+        Desc = col[count++].Replace(@"\n", "\n");
+    }
+
+    public bool IsComplete(uint progress)
+    {
+        return progress >= Goal;
+    }
+
+    public string GetDesc(uint progress)
+    {
+        return string.Format(Desc, progress, Goal);
+    }
+}

@@ -594,7 +594,7 @@ public class UIGame : UIBase
 	/// </summary>
 	private IEnumerator CheckTimePlus()
 	{
-		if(Network.Inst.State == Network.NetworkState.Off)
+		if(Network.Inst.State == NetworkState.None)
 		{
 			StartCoroutine(Cor_TimeOver());
 			yield break;

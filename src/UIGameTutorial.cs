@@ -554,6 +554,7 @@ public class UIGameTutorial : UIBase
 		if(result == 10025)
 		{
 			Database.userInfo.ucTutorial = 1;
+			SceneMgr.Inst.isDestroyDone = true;
 			Application.LoadLevel("SeesawPang");			
 		}
 	}

@@ -37,8 +37,7 @@ public partial class UILoadMgr : UIMgrBase
 	void RecvGDMSConnectRES(byte[] buf)
 	{
 		Network.Inst.RecvGDMSConnectRES(buf);
-		// The connect success only switches state. Cor_Loading_Network must be defined elsewhere
-		// in this partial class.
+		// The connect success only switches state; Cor_Loading_Network does the loading.
 		delState_ = Cor_Loading_Network;
 	}
 
@@ -485,6 +484,71 @@ public partial class UILoadMgr : UIMgrBase
 		SceneMgr.LoadLevel("Lobby");
 	}
 
+	IEnumerator Cor_Loading_Network()
+	{
+		var wait = new WaitForSeconds(0.1f);
+
+		// 유저 정보
+		while (Network.Inst.State != NetworkState.USER_Info_Received)
+			yield return wait;
+
+		Network.Inst.SendMSNGMessageListREQ_First();
+		Network.Inst.SendMSNGBuddyListREQ_First();
+		Network.Inst.SendMSNGChallengeListREQ_First();
+		Network.Inst.SendUSERItemListREQ_First();
+		Network.Inst.SendMSNGAnnounceREQ();
+		Network.Inst.SendSHOPWeeklyAttendREQ();
+
+		while (!Database.buddyList.isSet || !Database.messageList.isSet || !Database.itemList.isSet)
+			yield return wait;
+
+		// 카카오 친구 목록과 서버 친구 목록을 맞춘다
+		kakaoFriendsResponsed_ = false;
+		KakaoNativeExtension.Instance.Friends(kakaoFriendsComplete, kakaoFriendsError);
+		while (!kakaoFriendsResponsed_)
+			yield return wait;
+
+		if (UpdateBuddyList())
+		{
+			while (BuddyListUpdateState_ != BuddyListUpdateDone_)
+				yield return wait;
+
+			Database.buddyList.isSet = false;
+			Network.Inst.SendMSNGBuddyListREQ();
+			while (!Database.buddyList.isSet)
+				yield return wait;
+		}
+
+		// 끊겼던 결제 검증
+		Network.Inst.CheckAndSendBillingVerifyREQ();
+
+		Database.Inst.PrepareProfileImage();
+		yield return StartCoroutine(Database.Inst.ProcessKakaoFlag());
+
+		// 공지 - "오늘 하루 보지 않기"를 체크한 날에는 보이지 않는다
+		while (!Database.announceList.isSet)
+			yield return wait;
+		bool today = Settings.GetBool("doNotShowToday") && Settings.GetInt("doNotShowTodayTime") / 86400 == Util.GetTimeT() / 86400;
+		if (Database.announceList.count > 0 && !today)
+		{
+			Texture2D tex;
+			if (Database.announceList.dicTex.TryGetValue(Database.announceList.list[0].szURL, out tex))
+				popupAnnounce_.Get<UITexture>("image/Texture").mainTexture = tex;
+			yield return StartCoroutine(UIPopupMgr.ShowPopup(popupAnnounce_));
+		}
+
+		bWait_ = true;
+		bNext_ = false;
+
+		StartCoroutine(Tween_Loading_InOut());
+
+		while (!bNext_)
+			yield return new WaitForSeconds(0.5f);
+
+		delState_ = null;
+		SceneMgr.LoadLevel("Lobby");
+	}
+
 	void onTitlePick()
 	{
 		if (!bWait_)
@@ -723,7 +787,7 @@ public partial class UILoadMgr : UIMgrBase
 			Database.userInfo.ucImgFlag = 0;
 			// The local image flag is cleared and the server is told to do the same, keeping the
 			// two in step.
-			Network.Inst.SendUSERFlagChangeREQ(4, 0);
+			Network.Inst.SendUSERFlagChangeREQ(4, 0, null, null);
 		}
 
 		// True only while the add and delete flags are not both set (1|2 == 3), so the caller

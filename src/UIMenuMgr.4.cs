@@ -47,7 +47,7 @@ public partial class UIMenuMgr : UIMgrBase
 
         // Offline with no seeds and no timer set, the player gets a full stock of 5 seeds. The
         // timer is set to now, so the loop below never runs.
-        if (Network.Inst.State == Network.NetState.Disconnected && userInfo.Seed == 0 && userInfo.uiNextHeartSec == 0)
+        if (Network.Inst.State == NetworkState.None && userInfo.Seed == 0 && userInfo.uiNextHeartSec == 0)
         {
             userInfo.Seed = 5;
             userInfo.uiNextHeartSec = (uint)Util.GetTimeT();
@@ -342,7 +342,7 @@ public partial class UIMenuMgr : UIMgrBase
 
         Database.USERInfo userInfo = Database.userInfo;
 
-        Database.ItemBuy itemBuy = Database.itemBuy;
+        Database.SHOPItemBuy itemBuy = Database.itemBuy;
         // Only the cash and gold from the server are given to itemBuy. No balance is written to
         // userInfo here.
         itemBuy.Validation(res.uiCash, res.uiGold);
@@ -499,7 +499,7 @@ public partial class UIMenuMgr : UIMgrBase
         }
         else if (res.uiEarnGold > 0)
         {
-            database.missionComplete_ = string.Format(Table.GetText(2020005, "미션을 완료하여\n{0} 골드를 얻었습니다."), res.uiEarnGold);
+            database.missionComplete_ = string.Format(Table.GetText(2020007, "미션을 완료하여\n{0} 골드를 얻었습니다."), res.uiEarnGold);
         }
 
         // The payout is stored only when it earned stars or gold.

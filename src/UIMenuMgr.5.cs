@@ -120,8 +120,9 @@ public partial class UIMenuMgr : UIMgrBase
 		case StateMgr.State.LevelUp :
 		case StateMgr.State.RankUp:
 		    // Coming from no screen, a result or a level or rank up, there is no panel to slide.
-		    // Full lobby setup is deferred through delState_ to Cor_LobbyGroupInit.
-		    delState_ = new StateDelegator(Cor_LobbyGroupInit);
+		    // Full lobby setup is deferred through delState_ to Cor_LobbyUIInit, which builds the
+		    // lobby and runs Cor_LobbyGroupInit.
+		    delState_ = new StateDelegator(Cor_LobbyUIInit);
 		    break;
 		}
 		

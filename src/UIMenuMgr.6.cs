@@ -448,10 +448,10 @@ public partial class UIMenuMgr : UIMgrBase
         stateMgr_ = new StateMgr ();
 
         // login으로 돌아갈 시에...
-        UIMenuMgr.LobbyUser.dicRank_ = null;
-        UIMenuMgr.ShopItem.grid_ = null;
-        UIMenuMgr.MessageItem.gridMessage_   = null;
-        UIMenuMgr.MessageItem.gridChallenge_ = null;
+        LobbyUser.dicRank_ = null;
+        ShopItem.grid_ = null;
+        MessageItem.gridMessage_   = null;
+        MessageItem.gridChallenge_ = null;
 
         delState_ = Cor_MenuInit;
         // Cor_Loop drives every later step through delState_, starting from Cor_MenuInit.
@@ -1032,6 +1032,30 @@ public partial class UIMenuMgr
         goLobby.lobby.SetChildActive("container/btnStart");
 
         yield break;
+    }
+
+    /// <summary>
+    /// Gives each button of a lobby object that the view wires (a UIButtonMessage) the collider and
+    /// press/release animation Create_button gives, unless it has them already. It runs to the end
+    /// when started, so a copy made right after, like btnStart's, has them too.
+    /// </summary>
+    private IEnumerator Cor_LobbyGroupObjInit(GameObject go)
+    {
+        if(go == null)
+        {
+            yield break;
+        }
+
+        AnimationClip press = Resources.Load("UI/Animation/Button_1_press") as AnimationClip;
+        AnimationClip release = Resources.Load("UI/Animation/Button_1_release") as AnimationClip;
+        foreach(UIButtonMessage btn in go.transform.GetComponentsInChildren<UIButtonMessage>(true))
+        {
+            if(btn.gameObject.Get<BtnAniMgr>() == null)
+            {
+                NGUITools.AddWidgetCollider(btn.gameObject, true);
+                btn.gameObject.Add<BtnAniMgr>().Init(null, press, release);
+            }
+        }
     }
 
 

@@ -5,25 +5,6 @@ using System.Diagnostics;
 
 using UnityEngine;
 
-using ANMPNetworkDefines.CommonLogin;
-using ANMPNetworkDefines.CommonLogin.Game;
-using ANMPNetworkDefines.CommonLogin.Buddy;
-using OpenCommonNetwork.DataTypes;
-using OpenCommonNetwork.Defines;
-using UICommonDefines;
-using BsmUpdateInfo;
-using BsmUpdateInfo.Code;
-
-using OpenCommonNetwork;
-
-using OCA;
-
-using ANMPNetworkDefines;
-using ANMPNetworkDefines.Popup;
-
-using OcaBridge;
-using ANMPNetworkDefines.Random;
-
 public partial class UIMenuMgr : UIMgrBase
 {
 
@@ -739,6 +720,10 @@ public partial class UIMenuMgr : UIMgrBase
 		public GameObject lobbyGiftPoint;
 		public GameObject lobbyGiftPointButton;
 		public GameObject lobbyMenu;
+		public GameObject scrollView;
+		public GameObject giftList;
+		public GameObject giftButton;
+		public GameObject giftBox;
 
 		public GameObject itemShop;
 		public GameObject itemShopGrid;
@@ -749,6 +734,8 @@ public partial class UIMenuMgr : UIMgrBase
 		public GameObject challengeGridChallenge;
 
 		public GameObject Seed;
+		public GameObject exhaustion;
+		public GameObject action;
 
 		public GameObject entireRank;
 		public GameObject entireRankPos;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using NiceXmlParser;
-using UIDefine;
 
 public partial class UIMenuMgr : UIMgrBase {
 	public partial class GameObjectLobby {
@@ -14,10 +12,16 @@ public partial class UIMenuMgr : UIMgrBase {
 			itemShop = lobbyGroup.Get("itemShop");
 			challenge = lobbyGroup.Get("challenge");
 			Seed = lobbyGroup.Get("seed");
+			exhaustion = lobbyGroup.Get("exhaustion");
+			action = lobbyGroup.Get("action");
 			
 			lobbyGiftPoint = lobby.Get("giftPoint");
 			lobbyGiftPointButton = lobby.Get("btnGetGift");
 			lobbyMenu = lobby.Get("bottom_button");
+			scrollView = lobby.Get("Grid");
+			giftList = lobby.Get("giftList");
+			giftButton = lobby.Get("btnGift");
+			giftBox = lobby.Get("giftBox");
 			itemShopStart = itemShop.Get("btnStart");
 			
 			shop = root.Get("center/shop");
@@ -135,7 +139,7 @@ public partial class UIMenuMgr : UIMgrBase {
 	/// only on the first visit; later visits just reactivate it, so messages that arrive after that
 	/// are not added here.
 	/// </summary>
-	IEnumerator SEED() {
+	IEnumerator Cor_Message_Seed_Tab() {
 		messageType_ = MessageItem.MessageType.Seed;
 		goLobby.messagePos.Get<UISprite>("tabSeed").spriteName = "Menu_TB_Seed_Normal";
 		goLobby.messagePos.Get<UISprite>("tabGift").spriteName = "Menu_TB_Gift_Dis";
@@ -184,10 +188,10 @@ public partial class UIMenuMgr : UIMgrBase {
 	}
 
 	/// <summary>
-	/// Same as SEED but for ucMsgType 2 messages on the gift tab, with the accept-all button also
-	/// shown.
+	/// Same as Cor_Message_Seed_Tab but for ucMsgType 2 messages on the gift tab, with the
+	/// accept-all button also shown.
 	/// </summary>
-	IEnumerator GIFT() {
+	IEnumerator Cor_Message_Gift_Tab() {
 		messageType_ = MessageItem.MessageType.Gift;
 		goLobby.messagePos.Get<UISprite>("tabSeed").spriteName = "Menu_TB_Seed_Dis";
 		if(goLobby.messageGridSeed != null)
@@ -227,7 +231,7 @@ public partial class UIMenuMgr : UIMgrBase {
 	/// The challenge tab reads Database.challengeList instead of messageList, uses its own prefab
 	/// and duplicate table (gridChallenge_), and hides the accept-all button.
 	/// </summary>
-	IEnumerator CHALLENGE() {
+	IEnumerator Cor_Message_Challenge_Tab() {
 		messageType_ = MessageItem.MessageType.Challenge;
 		goLobby.messagePos.Get<UISprite>("tabSeed").spriteName = "Menu_TB_Seed_Dis";
 		if(goLobby.messageGridSeed != null)
@@ -269,7 +273,7 @@ public partial class UIMenuMgr : UIMgrBase {
 	/// Opens the send-gift panel. The switch fills the price line for the chosen gift kind; any
 	/// other giftSendType_ leaves the labels as they were.
 	/// </summary>
-	IEnumerator BtnOnClickAction_SEND() {
+	IEnumerator Cor_Gift_Send_Set() {
 		goLobby.giftSend.SetActive(true);
 		switch(giftSendType_) {
 			case StateMgr.State.Gift_Star: {
@@ -349,7 +353,7 @@ public partial class UIMenuMgr : UIMgrBase {
 	/// Opens the request-gift panel. The friend table is built only on first open and, unlike the
 	/// send panel, is never reset on later opens.
 	/// </summary>
-	IEnumerator BtnOnClickAction_REQUEST() {
+	IEnumerator Cor_Gift_Request_Set() {
 		goLobby.giftRequest.SetActive(true);
 
 		if(goLobby.giftRequestTableBuddy == null) {

@@ -8,10 +8,10 @@ public partial class UIMenuMgr : UIMgrBase
 
     /// <summary>
     /// Builds the lobby UI, wires every lobby popup button to a handler on this object by name,
-    /// then waits for the heart group to initialise before choosing the lobby state and counting
-    /// pending items.
+    /// then waits for the lobby group to initialise before choosing the lobby state and counting
+    /// pending items. The lobby's first entry (Cor_SetState_Lobby) runs it.
     /// </summary>
-    IEnumerator Start()
+    IEnumerator Cor_LobbyUIInit()
     {
         string str = "ui_lobby";
         go_.Add<UIBaseEx>().Init(str);
@@ -54,9 +54,9 @@ public partial class UIMenuMgr : UIMgrBase
         Create_button(goLobby.giftRequestPos.Get("btnBack"), gameObject, "onBack");
         Create_button(goLobby.entireRankPos.Get("btnBack"), gameObject, "onBack");
 
-        // The steps below run only after the heart group coroutine finishes, so counts and the
-        // retry check never see a half-built lobby.
-        yield return StartCoroutine(Cor_LobbyGroup_Heart_Init());
+        // The steps below run only after the lobby group (its objects and hearts) is initialised,
+        // so counts and the retry check never see a half-built lobby.
+        yield return StartCoroutine(Cor_LobbyGroupInit());
 
         // Self-assignment; any effect comes from the property setter, presumably refreshing the
         // friend-point display.
@@ -76,7 +76,7 @@ public partial class UIMenuMgr : UIMgrBase
         Database.Inst.MessageCount = count;
 
         // The flag is cleared before starting so the restart fires once per lobby load, not again
-        // on the next Start.
+        // on the next lobby build.
         if ( Database.Inst.retryGame )
         {
             Database.Inst.retryGame = false;

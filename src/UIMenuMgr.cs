@@ -55,22 +55,6 @@ public partial class UIMenuMgr : UIMgrBase
 
 	private bool Tween_Lobby_In_first = true;
 
-	public UIMenuMgr.StateMgr.State State
-	{
-		get
-		{
-			return this.stateMgr_.state_;
-		}
-	}
-
-	public UIMenuMgr.StateMgr.Popup Popup
-	{
-		get
-		{
-			return this.stateMgr_.popup_;
-		}
-	}
-
 	private void onStarShop()
 	{
 		// Taps are ignored while a state transition coroutine is still running, so a second button

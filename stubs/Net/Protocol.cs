@@ -1,0 +1,159 @@
+// Stands in for the missing packet library: service and message ids, the packet header and the
+// received-packet record that Network.cs reads (records per service are in the files beside this one).
+using System.Runtime.InteropServices;
+
+public enum SID : byte
+{
+	GDMS = 1,	// login server
+	MGMS = 2,	// game server session
+	USER = 3,
+	SHOP = 4,
+	MSNG = 5,
+	END = 6,
+}
+
+/// <summary>
+/// Message ids are numbered per service (each service counts on its own, a request odd and its
+/// reply the next even number). Network.cs registers some replies under another service's name
+/// with the same number, so these are equal on purpose:
+/// USER_INFO_RES = GDMS_GOOGLE_BILLING_INFO_RES, USER_ITEM_LIST_RES = GDMS_APPSTORE_BILLING_INFO_RES,
+/// MSNG_MESSAGE_LIST_RES = GDMS_CONNECT_RES, MSNG_BUDDY_LIST_RES = GDMS_GAME_SERVER_RES = SHOP_CASH_INFO_UPDATE_RES,
+/// MSNG_CHALLENGE_LIST_RES = SHOP_GIFT_DRAW_RES, MSNG_RANK_LIST_RES = SHOP_ITEM_BUY_RES,
+/// MSNG_RANK_RES = GDMS_USER_DELETE_RES = SHOP_FRIEND_POINT_NOTIFY, MSNG_ANNOUNCE_RES = MGMS_ALIVE_RES,
+/// MSNG_MESSAGE_CONFIRM_RES = MGMS_DISCONNECT_RES, MSNG_WEEKLY_RANK_NOTIFY = GDMS_PASSWORD_CHANGE_REQ,
+/// MGMS terminate-forced = GDMS_TERMINATE_FORCED = 19, SHOP_CURRENCY_EXCHANGE_RES = GDMS_RESOURCE_UPDATE_RES,
+/// MSNG_BUDDY_ADD_RES = SHOP_CASH_BUY_RES.
+/// </summary>
+public enum MID : ushort
+{
+	// GDMS
+	GDMS_CONNECT_REQ = 1,
+	GDMS_CONNECT_RES = 2,
+	GDMS_DUPLICATE_CHECK_REQ = 3,
+	GDMS_DUPLICATE_CHECK_RES = 4,
+	GDMS_PASSWORD_CHANGE_REQ = 5,
+	GDMS_USER_DELETE_RES = 8,
+	GDMS_GAME_SERVER_REQ = 9,
+	GDMS_GAME_SERVER_RES = 10,
+	GDMS_RESOURCE_UPDATE_RES = 12,
+	GDMS_GOOGLE_BILLING_INFO_REQ = 13,
+	GDMS_GOOGLE_BILLING_INFO_RES = 14,
+	GDMS_GOOGLE_BILLING_VERIFY_REQ = 15,
+	GDMS_GOOGLE_BILLING_VERIFY_RES = 16,
+	GDMS_APPSTORE_BILLING_INFO_RES = 18,
+	GDMS_TERMINATE_FORCED = 19,
+
+	// MGMS (19 is its terminate-forced, see GDMS_TERMINATE_FORCED)
+	MGMS_ALIVE_REQ = 11,
+	MGMS_ALIVE_RES = 12,
+	MGMS_DISCONNECT_REQ = 13,
+	MGMS_DISCONNECT_RES = 14,
+
+	// USER
+	USER_ADDITIONAL_INFO_REQ = 1,
+	USER_ADDITIONAL_INFO_RES = 2,
+	USER_BUDDY_INFO_REQ = 3,
+	USER_BUDDY_INFO_RES = 4,
+	USER_DELETE_REQ = 5,
+	USER_DELETE_RES = 6,
+	USER_FLAG_CHANGE_REQ = 7,
+	USER_FLAG_CHANGE_RES = 8,
+	USER_GAME_START_REQ = 9,
+	USER_GAME_START_RES = 10,
+	USER_GAME_STOP_REQ = 11,
+	USER_GAME_STOP_RES = 12,
+	USER_INFO_REQ = 13,
+	USER_INFO_RES = 14,
+	USER_ITEM_USE_REQ = 15,
+	USER_ITEM_USE_RES = 16,
+	USER_ITEM_LIST_REQ = 17,
+	USER_ITEM_LIST_RES = 18,
+	USER_NICKNAME_CHANGE_REQ = 19,
+	USER_NICKNAME_CHANGE_RES = 20,
+	USER_TUTORIAL_GIFT_REQ = 21,
+	USER_TUTORIAL_GIFT_RES = 22,
+
+	// SHOP
+	SHOP_COUPON_INPUT_REQ = 1,
+	SHOP_COUPON_INPUT_RES = 2,
+	SHOP_DAILY_MISSION_REQ = 3,
+	SHOP_DAILY_MISSION_RES = 4,
+	SHOP_DAILY_MISSION_PAY_REQ = 5,
+	SHOP_DAILY_MISSION_PAY_RES = 6,
+	SHOP_FRIEND_POINT_NOTIFY = 8,
+	SHOP_LEVELUP_BONUS_NOTIFY = 9,
+	SHOP_CASH_INFO_UPDATE_RES = 10,
+	SHOP_CURRENCY_EXCHANGE_REQ = 11,
+	SHOP_CURRENCY_EXCHANGE_RES = 12,
+	SHOP_WEEKLY_ATTEND_REQ = 13,
+	SHOP_WEEKLY_ATTEND_RES = 14,
+	SHOP_GIFT_DRAW_REQ = 15,
+	SHOP_GIFT_DRAW_RES = 16,
+	SHOP_ITEM_BUY_REQ = 17,
+	SHOP_ITEM_BUY_RES = 18,
+	SHOP_CASH_BUY_REQ = 19,
+	SHOP_CASH_BUY_RES = 20,
+
+	// MSNG
+	MSNG_MESSAGE_LIST_REQ = 1,
+	MSNG_MESSAGE_LIST_RES = 2,
+	MSNG_MESSAGE_SEND_REQ = 3,
+	MSNG_MESSAGE_SEND_RES = 4,
+	MSNG_WEEKLY_RANK_NOTIFY = 5,
+	MSNG_RANK_REQ = 7,
+	MSNG_RANK_RES = 8,
+	MSNG_BUDDY_LIST_REQ = 9,
+	MSNG_BUDDY_LIST_RES = 10,
+	MSNG_ANNOUNCE_REQ = 11,
+	MSNG_ANNOUNCE_RES = 12,
+	MSNG_MESSAGE_CONFIRM_REQ = 13,
+	MSNG_MESSAGE_CONFIRM_RES = 14,
+	MSNG_CHALLENGE_LIST_REQ = 15,
+	MSNG_CHALLENGE_LIST_RES = 16,
+	MSNG_RANK_LIST_REQ = 17,
+	MSNG_RANK_LIST_RES = 18,
+	MSNG_BUDDY_ADD_REQ = 19,
+	MSNG_BUDDY_ADD_RES = 20,
+	MSNG_BUDDY_DELETE_REQ = 21,
+	MSNG_BUDDY_DELETE_RES = 22,
+	MSNG_CHALLENGE_CANCEL_REQ = 23,
+	MSNG_CHALLENGE_CANCEL_RES = 24,
+	MSNG_CHALLENGE_COUNT_CHECK_REQ = 25,
+	MSNG_CHALLENGE_COUNT_CHECK_RES = 26,
+	MSNG_CHALLENGE_RESULT_REQ = 27,
+	MSNG_CHALLENGE_RESULT_RES = 28,
+	MSNG_REMAINTIME_REQ = 29,
+	MSNG_REMAINTIME_RES = 30,
+}
+
+public static class C
+{
+	public const int S_OK = 0;
+}
+
+/// <summary>
+/// The header in front of every packet, little-endian as laid out here (21 bytes).
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+public struct st_PktHdr
+{
+	public const uint MAGIC = 0x38128128;
+
+	public uint uiMagic;
+	public byte ucSvcId;
+	public ushort usMsgId;
+	public ushort usResult;
+	public uint uiBodyLen;
+	public ulong ullGameID;
+}
+
+/// <summary>
+/// One received packet: its header ids, result code and body.
+/// </summary>
+public class GPacketInfo
+{
+	public byte svcId;
+	public ushort msgId;
+	public ushort result;
+	public byte[] data;
+}

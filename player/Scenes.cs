@@ -22,7 +22,7 @@ public static class Scenes
 	}
 
 	/// <summary>The 2D UI: "UI Root (2D)" with its NGUI camera.</summary>
-	static GameObject UIRoot(GameObject parent)
+	static Camera UIRoot(GameObject parent)
 	{
 		GameObject root = Child(parent, "UI Root (2D)");
 		root.AddComponent<UIRoot>();
@@ -34,7 +34,7 @@ public static class Scenes
 		camera.orthographic = true;
 		camera.orthographicSize = 1;
 		camera.cullingMask = 1 << ngui;
-		return root;
+		return camera;
 	}
 
 	static Camera MainCamera(GameObject parent)
@@ -60,21 +60,29 @@ public static class Scenes
 	/// <summary>SeesawPang: the game controller, the stage with the seesaw and the hammer, the weights and the cameras.</summary>
 	static void BuildGame()
 	{
-		GameObject scene = new GameObject("Scene");
-		scene.SetActive(false);
+		var roots = new System.Collections.Generic.List<GameObject>();
+		System.Func<string, float, float, GameObject> Root = (name, x, y) =>
+		{
+			GameObject go = Child(null, name, x, y);
+			go.SetActive(false);
+			roots.Add(go);
+			return go;
+		};
 
-		Camera cam3D = MainCamera(null);
-		cam3D.transform.parent = scene.transform;
+		GameObject cameras = Root("Cameras", 0, 0);
+		Camera cam3D = MainCamera(cameras);
 		cam3D.orthographic = true;
 		cam3D.orthographicSize = GameManager.DEFAULT_ORTHO_SIZE;
-		GameObject effect = Child(scene, "Effect Camera", 0, 0, -10);
+		GameObject effect = Child(cameras, "Effect Camera", 0, 0, -10);
 		effect.tag = "Effect Camera";
-		Camera effectCam = effect.AddComponent<Camera>();
-		effectCam.orthographic = true;
-		GameObject uiRoot = UIRoot(scene);
+		effect.AddComponent<Camera>().orthographic = true;
+		Camera cam2D = UIRoot(null);
+		cam2D.transform.parent.gameObject.SetActive(false);
+		roots.Add(cam2D.transform.parent.gameObject);
 
-		GameObject stage = Child(scene, "Stage");
+		GameObject stage = Root("Stage", 0, 0);
 		stage.AddComponent<BGMgr>();
+		Child(stage, "Fever");
 		GameObject seesaw = Child(stage, "Seesaw", 0, -1.2f);
 		foreach (string side in new[] { "left", "right" })
 		{
@@ -83,24 +91,25 @@ public static class Scenes
 		}
 		GameObject hammer = Child(stage, "Hammer", 0, 1.5f);
 		Child(hammer, "Head");
-		GameObject weights = Child(Child(scene, "Object"), "Weights", 0, -2.2f);
+		GameObject weights = Child(Root("Object", 0, 0), "Weights", 0, -2.2f);
 		Child(weights, "Pick");
-		GameObject preview = Child(scene, "Preview", 0, 2.0f);
+		GameObject preview = Root("Preview", 0, 2.0f);
 
-		GameObject controller = Child(scene, "GameController");
+		GameObject controller = Root("GameController", 0, 0);
 		controller.tag = "GameController";
 		GameManager game = controller.AddComponent<GameManager>();
 		game.cam3D_ = cam3D;
-		game.cam2D_ = uiRoot.GetComponentInChildren<Camera>();
-		game.root_ = uiRoot.transform;
+		game.cam2D_ = cam2D;
+		game.root_ = cam2D.transform.parent;
 		game.hammer_ = hammer.transform;
 		game.preview = preview;
 		ItemManager items = controller.AddComponent<ItemManager>();
-		items.sideLeft_ = Child(scene, "SpawnLeft", -1.2f, 3.0f).transform;
-		items.sideRight_ = Child(scene, "SpawnRight", 1.2f, 3.0f).transform;
+		items.sideLeft_ = Child(stage, "SpawnLeft", -1.2f, 3.0f).transform;
+		items.sideRight_ = Child(stage, "SpawnRight", 1.2f, 3.0f).transform;
 		controller.AddComponent<WeightManager>();
 		controller.AddComponent<EffectManager>();
 
-		scene.SetActive(true);
+		foreach (GameObject go in roots)
+			go.SetActive(true);
 	}
 }

@@ -32,11 +32,11 @@ public class UIBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// 씬의 "UI Root (2D)" 와 그 밑의 "Camera", "Main Camera" 로 초기화
+	/// 씬의 "UI Root (2D)" (이 오브젝트가 UI Root 이면 자신) 와 그 밑의 "Camera", "Main Camera" 로 초기화
 	/// </summary>
 	public bool Init(string prefabPath)
 	{
-		GameObject root = GameObject.Find("UI Root (2D)");
+		GameObject root = name == "UI Root (2D)" ? gameObject : GameObject.Find("UI Root (2D)");
 		GameObject main = GameObject.Find("Main Camera");
 		if (!root) return false;
 		return Init(root, prefabPath, root.Get<Camera>("Camera"), main ? main.Get<Camera>() : null);

@@ -68,7 +68,7 @@ public class UIMgrBase : MonoBehaviour
 	protected IEnumerator IsExitApplication()
 	{
 		int yesNo = UIPopupMgr.READY;
-		yield return StartCoroutine(UIPopupMgr.SetYesNo("게임을 종료하시겠습니까?", (int r) => { yesNo = r; }));
+		yield return StartCoroutine(UIPopupMgr.SetYesNo(Table.GetText(1000014, "게임을 종료하시겠습니까?"), (int r) => { yesNo = r; }));
 		if (yesNo == UIPopupMgr.YES)
 			SceneMgr.ExitApplication();
 	}

@@ -9,7 +9,7 @@ public class NguiTests
 	[Fact]
 	public void GoogleBillingParamsLeaveOutEmptyValues()
 	{
-		Host.Reset();
+		TestEnv.Init();
 		var ids = new List<string> { "star_10", "star_30" };
 		Assert.Equal("{\"action\":\"Init\",\"publicKey\":\"KEY\",\"skuIds\":[\"star_10\",\"star_30\"]}",
 			new BillingParamGoogleInit("KEY", ids).getParamString());
@@ -42,7 +42,7 @@ public class NguiTests
 	[Fact]
 	public void ClickOnRowButtonReachesRowHandler()
 	{
-		Host.Reset();
+		TestEnv.Init();
 		PickRow row = new GameObject("row").AddComponent<PickRow>();
 		UISprite pick = NGUITools.AddWidget<UISprite>(row.gameObject);
 		UISprite later = NGUITools.AddWidget<UISprite>(row.gameObject);

@@ -165,4 +165,10 @@ public class UISlider : MonoBehaviour
 /// <summary>Marks a widget whose drags scroll the list it sits in.</summary>
 public class UIDragScrollView : MonoBehaviour
 {
+	// A drag on a row scrolls the list that holds it.
+	void OnDrag(Vector2 delta)
+	{
+		if (transform.parent != null)
+			transform.parent.SendMessage("OnDrag", delta);
+	}
 }

@@ -130,7 +130,7 @@ public class SHOPLevelUpBonusNOTI
 
 /// <summary>
 /// uiAttendCnt is today's day (1..7); the reward arrays hold the week's rewards at indices 1..7.
-/// Reward types: 1 item (value = item id), 3 stars, 4 gold.
+/// Reward types are eREWARD_TYPE: 1 item (value = item id), 2 stars, 4 gold.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
 public class SHOPWeeklyAttendRES

@@ -125,7 +125,7 @@ public partial class GameServer
 			catch (Exception e)
 			{
 				if (server_.Verbose)
-					Console.WriteLine("session ended: " + e.Message);
+					Console.WriteLine("connection dropped: " + e.Message);
 			}
 			Close();
 			lock (server_.sessions_)
@@ -156,7 +156,7 @@ public partial class GameServer
 			hdr.ullGameID = User == null ? 0 : User.GameID;
 			byte[] packet = RawSerializer.ToBytes(hdr).Concat(body).ToArray();
 			if (server_.Verbose)
-				Console.WriteLine("  -> {0} {1} result {2} ({3} bytes)", sid, mid, result, body.Length);
+				Console.WriteLine("  -> {0} result {1} ({2} bytes)", Name(sid, mid), result, body.Length);
 			try
 			{
 				lock (sendLock_)
@@ -172,6 +172,15 @@ public partial class GameServer
 			try { sock_.Shutdown(SocketShutdown.Both); } catch (Exception) { }
 			sock_.Close();
 		}
+	}
+
+	/// <summary>
+	/// The message's name within its service (message numbers repeat across services).
+	/// </summary>
+	static string Name(SID sid, MID mid)
+	{
+		string name = Enum.GetNames(typeof(MID)).FirstOrDefault(n => n.StartsWith(sid + "_") && (MID)Enum.Parse(typeof(MID), n) == mid);
+		return name ?? sid + " " + (ushort)mid;
 	}
 
 	// ---- reply helpers -------------------------------------------------------------------

@@ -23,7 +23,7 @@ public partial class GameServer
 		if (s.User == null && hdr.ullGameID != 0)
 			s.User = world_.Find(hdr.ullGameID);
 		if (Verbose)
-			Console.WriteLine("{0} {1} from {2}", sid, mid, s.User == null ? "-" : s.User.LoginID);
+			Console.WriteLine("{0} from {1}", Name(sid, mid), s.User == null ? "-" : s.User.LoginID);
 		User u = s.User;
 		bool signIn = sid == SID.GDMS && (mid == MID.GDMS_CONNECT_REQ || mid == MID.GDMS_DUPLICATE_CHECK_REQ);
 		// A USER_INFO_REQ on the game port may name its user in the body.
@@ -83,7 +83,7 @@ public partial class GameServer
 		case (SID.MSNG, MID.MSNG_BUDDY_DELETE_REQ): err = BuddyDelete(s, u, body); break;
 		default:
 			if (Verbose)
-				Console.WriteLine("  (no answer for {0} {1})", sid, mid);
+				Console.WriteLine("  (no answer for {0})", Name(sid, mid));
 			return;
 		}
 		if (err != 0)

@@ -52,11 +52,11 @@ class Challenge
 }
 
 /// <summary>
-/// A prize: Type 1 item (Value = item id, Count), 3 stars, 4 gold, 5 seeds (Value = amount).
+/// A prize: Type 1 item (Value = item id, Count), 2 stars, 4 gold, 5 seeds (Value = amount).
 /// </summary>
 struct Reward
 {
-	public const uint ITEM = 1, CASH = 3, GOLD = 4, SEED = 5;
+	public const uint ITEM = 1, CASH = 2, GOLD = 4, SEED = 5;	// the first three are the game's eREWARD_TYPE
 	public uint Type, Value, Count;
 }
 

@@ -137,16 +137,15 @@ namespace UnityEngine
 				Object.DontDestroyOnLoad(go);
 				loop_ = go.AddComponent<AndroidBridgeLoop>();
 			}
-			pending_.Add(new KeyValuePair<int, Action>(loop_.frames, answer));
+			pending_.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
 		}
 
-		internal static void RunDue(int frames)
+		// Answers the calls made before this frame, in the order they were made.
+		internal static void RunDue()
 		{
-			// A call stamped with the loop's count may have come earlier in the same frame, so one
-			// more frame has to pass before it is answered.
 			for (int i = 0; i < pending_.Count; )
 			{
-				if (pending_[i].Key >= frames - 1) { ++i; continue; }
+				if (pending_[i].Key >= Time.frameCount) { ++i; continue; }
 				Action answer = pending_[i].Value;
 				pending_.RemoveAt(i);
 				answer();
@@ -154,15 +153,12 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>The hidden object whose frames deliver the native answers.</summary>
+	/// <summary>The hidden object whose Update delivers the native answers.</summary>
 	public sealed class AndroidBridgeLoop : MonoBehaviour
 	{
-		internal int frames;
-
 		void Update()
 		{
-			++frames;
-			AndroidBridge.RunDue(frames);
+			AndroidBridge.RunDue();
 		}
 	}
 }

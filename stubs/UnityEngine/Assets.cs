@@ -42,8 +42,6 @@ namespace UnityEngine
 			if (colors.Length != pixels.Length) throw new ArgumentException("SetPixels: wrong number of pixels");
 			Array.Copy(colors, pixels, pixels.Length);
 		}
-		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
 
 		/// <summary>New size, contents undefined (blank here).</summary>
 		public bool Resize(int w, int h) { Alloc(w, h); return true; }
@@ -52,9 +50,9 @@ namespace UnityEngine
 		/// <summary>Reads from RenderTexture.active; the stand-in has no renderer, so the area reads blank.</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
-			for (int y = 0; y < (int)source.height; y++)
-				for (int x = 0; x < (int)source.width; x++)
-					SetPixel(destX + x, destY + y, Color.black);
+			for (int y = destY; y < destY + (int)source.height && y < height; y++)
+				for (int x = destX; x < destX + (int)source.width && x < width; x++)
+					if (x >= 0 && y >= 0) pixels[y * width + x] = Color.black;
 		}
 
 		/// <summary>Decodes an 8-bit RGB/RGBA (or gray) non-interlaced PNG; false (texture unchanged) otherwise.</summary>
@@ -85,10 +83,8 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader { get; set; }
-		public Texture mainTexture { get; set; }
-		public Material(Shader shader) { this.shader = shader; }
-		public void SetTexture(string propertyName, Texture texture) { if (propertyName == "_MainTex") mainTexture = texture; }
+		public Material(Shader shader) { }
+		public void SetTexture(string propertyName, Texture texture) { }
 	}
 
 	public class TextAsset : Object
@@ -109,7 +105,6 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length { get; internal set; }
-		public WrapMode wrapMode { get; set; }
 	}
 
 	/// <summary>PNG codec of 8-bit images, via zlib.</summary>
@@ -203,10 +198,10 @@ namespace UnityEngine
 				int row = y * (stride + 1);
 				for (int x = 0; x < w; x++)
 				{
-					Color32 c = px[(h - 1 - y) * w + x];
+					Color c = px[(h - 1 - y) * w + x];
 					int o = row + 1 + x * channels;
-					raw[o] = c.r; raw[o + 1] = c.g; raw[o + 2] = c.b;
-					if (alpha) raw[o + 3] = c.a;
+					raw[o] = B(c.r); raw[o + 1] = B(c.g); raw[o + 2] = B(c.b);
+					if (alpha) raw[o + 3] = B(c.a);
 				}
 			}
 			var z = new MemoryStream();
@@ -223,6 +218,8 @@ namespace UnityEngine
 			Chunk(png, "IEND", new byte[0]);
 			return png.ToArray();
 		}
+
+		static byte B(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 
 		static void Chunk(Stream s, string kind, byte[] body)
 		{

@@ -10,44 +10,17 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public bool isOrthoGraphic { get { return orthographic; } set { orthographic = value; } }
 		public float orthographicSize { get; set; } = 5f;
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 		public RenderTexture targetTexture { get; set; }
 		public float aspect { get { return Screen.width * rect.width / (Screen.height * rect.height); } }
 
-		/// <summary>The enabled camera tagged MainCamera.</summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera c in allCameras) if (c.CompareTag("MainCamera")) return c;
-				return null;
-			}
-		}
-
-		/// <summary>Enabled cameras on active objects.</summary>
-		public static Camera[] allCameras
-		{
-			get
-			{
-				var list = new List<Camera>();
-				foreach (GameObject go in Host.AllObjects)
-					if (go.activeInHierarchy)
-						foreach (Camera c in go.GetComponents<Camera>()) if (c.enabled) list.Add(c);
-				return list.ToArray();
-			}
-		}
-
 		public void Render() { }
 
-		// Half extents of the view at distance z (the orthographic box, or the frustum slice).
+		// Half extents of the view at distance z (the orthographic box, or the slice of a 60 degree frustum).
 		void Half(float z, out float hw, out float hh)
 		{
-			hh = orthographic ? orthographicSize : z * (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+			hh = orthographic ? orthographicSize : z * (float)Math.Tan(Math.PI / 6.0);
 			hw = hh * aspect;
 		}
 
@@ -67,18 +40,6 @@ namespace UnityEngine
 			var d = new Vector3((v.x - 0.5f) * 2 * hw, (v.y - 0.5f) * 2 * hh, v.z);
 			return transform.position + transform.rotation * d;
 		}
-
-		public Vector3 WorldToScreenPoint(Vector3 p)
-		{
-			Vector3 v = WorldToViewportPoint(p);
-			return new Vector3((rect.x + v.x * rect.width) * Screen.width, (rect.y + v.y * rect.height) * Screen.height, v.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 s)
-		{
-			var v = new Vector3((s.x / Screen.width - rect.x) / rect.width, (s.y / Screen.height - rect.y) / rect.height, s.z);
-			return ViewportToWorldPoint(v);
-		}
 	}
 
 	public class AudioListener : Behaviour { }
@@ -91,7 +52,6 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; } = true;
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
-		public bool mute { get; set; }
 		bool playing;
 		double startedAt;
 
@@ -110,7 +70,6 @@ namespace UnityEngine
 			startedAt = Time.realD;
 		}
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
 	}
 
 	/// <summary>One clip of an Animation and its timing.</summary>
@@ -125,7 +84,6 @@ namespace UnityEngine
 
 		public float length { get { return clip != null ? clip.length : 0f; } }
 		public WrapMode wrapMode { get; set; }
-		public bool enabled { get { return playing; } set { playing = value; } }
 
 		public float speed
 		{
@@ -155,7 +113,6 @@ namespace UnityEngine
 		List<AnimationState> states = new List<AnimationState>();
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 
 		public AnimationState this[string name] { get { return Find(name); } }
 
@@ -177,11 +134,8 @@ namespace UnityEngine
 			AnimationState s = Find(newName);
 			if (s == null) { s = new AnimationState { name = newName }; states.Add(s); }
 			s.clip = clip;
-			s.wrapMode = clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode;
 		}
 
-		public void RemoveClip(string name) { states.RemoveAll(s => s.name == name); }
-		public int GetClipCount() { return states.Count; }
 
 		public bool Play()
 		{
@@ -207,22 +161,14 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void Stop() { foreach (AnimationState s in states) s.playing = false; }
 		public bool IsPlaying(string name) { AnimationState s = Find(name); return s != null && s.Running; }
-		public bool isPlaying { get { return states.Exists(s => s.Running); } }
 		public void Sample() { }
 	}
 
-	public class Renderer : Component
-	{
-		public bool enabled { get; set; } = true;
-		public Material material { get; set; }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
-	}
+	public class Renderer : Component { }
 
 	public class ParticleEmitter : Component
 	{
-		public bool emit { get; set; } = true;
 		public float minSize { get; set; } = 0.1f;
 		public float maxSize { get; set; } = 0.1f;
 		public float minEnergy { get; set; } = 3f;

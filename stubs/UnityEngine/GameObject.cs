@@ -34,7 +34,6 @@ namespace UnityEngine
 		{
 			get { return activeSelf_ && (transform_.parent_ == null || transform_.parent_.gameObject_.activeInHierarchy); }
 		}
-		public bool CompareTag(string t) { return tag_ == t; }
 
 		internal bool InScene { get { return transform_.root.gameObject_.sceneRoot_; } }
 
@@ -78,20 +77,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponents<T>()
-		{
-			var list = new List<T>();
-			foreach (Component c in components_)
-				if (c is T t && !c.destroyed_) list.Add(t);
-			return list.ToArray();
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			T[] all = GetComponentsInChildren<T>(false);
-			return all.Length > 0 ? all[0] : default(T);
-		}
-
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
 		/// <summary>This object and its descendants, depth first; inactive ones only when asked.</summary>
@@ -111,24 +96,11 @@ namespace UnityEngine
 				Collect(child, includeInactive, list);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform_; t != null; t = t.parent_)
-			{
-				if (!t.gameObject_.activeInHierarchy) continue;
-				T c = t.gameObject_.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
 		// Legacy shortcuts of Unity 4.
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
 		public void SendMessage(string methodName) { Messages.Send(this, methodName, null, false, true); }
@@ -140,16 +112,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			Messages.Send(this, methodName, null, false, options == SendMessageOptions.RequireReceiver);
-		}
-
-		/// <summary>SendMessage to this object and every active descendant.</summary>
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			foreach (GameObject go in Host.Subtree(this))
-				if (go.activeInHierarchy) any |= Messages.Send(go, methodName, value, value != null, false);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.Log("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		/// <summary>An active object by name, or by slash path ("/root/child" from a root, "a/b" from any object named a).</summary>
@@ -178,14 +140,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			var list = new List<GameObject>();
-			foreach (GameObject go in Host.AllObjects)
-				if (go.tag_ == tag && go.activeInHierarchy) list.Add(go);
-			return list.ToArray();
-		}
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
@@ -198,31 +152,21 @@ namespace UnityEngine
 		public Transform transform { get { return gameObject_.transform; } }
 		public override string name { get { return gameObject_.name; } set { gameObject_.name = value; } }
 		public string tag { get { return gameObject_.tag; } set { gameObject_.tag = value; } }
-		public bool CompareTag(string t) { return gameObject_.CompareTag(t); }
 
 		public T GetComponent<T>() { return gameObject_.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObject_.GetComponent(type); }
-		public T[] GetComponents<T>() { return gameObject_.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() { return gameObject_.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return gameObject_.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject_.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return gameObject_.GetComponentInParent<T>(); }
 
 		public Collider collider { get { return gameObject_.collider; } }
 		public Rigidbody rigidbody { get { return gameObject_.rigidbody; } }
 		public Animation animation { get { return gameObject_.animation; } }
 		public Renderer renderer { get { return gameObject_.renderer; } }
-		public Camera camera { get { return gameObject_.camera; } }
-		public AudioSource audio { get { return gameObject_.audio; } }
 		public ParticleEmitter particleEmitter { get { return gameObject_.particleEmitter; } }
 
 		public void SendMessage(string methodName) { gameObject_.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { gameObject_.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject_.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			gameObject_.BroadcastMessage(methodName, value, options);
-		}
 	}
 
 	public class Behaviour : Component
@@ -239,8 +183,6 @@ namespace UnityEngine
 				EnabledChanged();
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return enabled_ && gameObject_ != null && gameObject_.activeInHierarchy; } }
 
 		internal virtual void EnabledChanged() { }
 	}

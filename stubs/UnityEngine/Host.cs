@@ -13,7 +13,6 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour mb, string name, double time)> invokes = new List<(MonoBehaviour, string, double)>();
 		static readonly List<Object> endOfFrameDestroys = new List<Object>();
-		static readonly List<(Object obj, double time)> timedDestroys = new List<(Object, double)>();
 		static readonly List<(string name, bool additive, AsyncOperation op)> loads = new List<(string, bool, AsyncOperation)>();
 		static readonly HashSet<KeyCode> keysPending = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
@@ -23,7 +22,6 @@ namespace UnityEngine
 
 		internal static bool InFrame { get; private set; }
 		internal static bool InEndOfFrame { get; private set; }
-		internal static string LoadedLevel = "";
 
 		/// <summary>Set by Application.Quit; the player stops when it sees it.</summary>
 		public static bool QuitRequested { get; internal set; }
@@ -82,7 +80,7 @@ namespace UnityEngine
 			foreach (Transform c in go.transform.children_.ToArray()) AddTree(c.gameObject_, list);
 		}
 
-		/// <summary>One frame: Start, physics, Update, Invoke, coroutines, LateUpdate, end of frame, destroys, scene loads.</summary>
+		/// <summary>One frame: Start, physics, Update, Invoke, coroutines, end of frame, destroys, scene loads.</summary>
 		public static void Frame(float deltaTime)
 		{
 			if (InFrame) throw new InvalidOperationException("Host.Frame is not re-entrant");
@@ -99,7 +97,6 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in Running()) if (Updatable(mb)) Messages.Call(mb, "Update");
 				RunInvokes();
 				ResumeCoroutines(Coroutine.Wait.Frame);
-				foreach (MonoBehaviour mb in Running()) if (Updatable(mb) && Messages.Has(mb, "LateUpdate")) Messages.Call(mb, "LateUpdate");
 				InEndOfFrame = true;
 				ResumeCoroutines(Coroutine.Wait.EndOfFrame);
 				EndOfFrame();
@@ -146,13 +143,11 @@ namespace UnityEngine
 			{
 				if (inv.time > Time.timeD + 1e-6 || !invokes.Remove(inv)) continue;
 				if (!inv.mb) continue;
-				MethodInfoCall(inv.mb, inv.name);
+				CallByName(inv.mb, inv.name);
 			}
-			foreach (var d in timedDestroys.ToArray())
-				if (d.time <= Time.timeD + 1e-6) { timedDestroys.Remove(d); DestroyNow(d.obj); }
 		}
 
-		static void MethodInfoCall(MonoBehaviour mb, string name)
+		static void CallByName(MonoBehaviour mb, string name)
 		{
 			if (Messages.Has(mb, name)) Messages.Call(mb, name);
 			else Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
@@ -208,10 +203,6 @@ namespace UnityEngine
 		internal static void CancelInvokes(MonoBehaviour mb, string name)
 		{
 			invokes.RemoveAll(i => ReferenceEquals(i.mb, mb) && (name == null || i.name == name));
-		}
-		internal static bool IsInvoking(MonoBehaviour mb, string name)
-		{
-			return invokes.Exists(i => ReferenceEquals(i.mb, mb) && i.name == name);
 		}
 
 		static void EndOfFrame()
@@ -269,8 +260,6 @@ namespace UnityEngine
 			if (InFrame) { if (!endOfFrameDestroys.Contains(obj)) endOfFrameDestroys.Add(obj); }
 			else DestroyNow(obj);
 		}
-
-		internal static void DestroyLater(Object obj, float delay) { timedDestroys.Add((obj, Time.timeD + delay)); }
 
 		internal static void DestroyNow(Object obj)
 		{
@@ -344,7 +333,6 @@ namespace UnityEngine
 			{
 				foreach (GameObject r in roots.ToArray())
 					if (!r.dontDestroy_) DestroyNow(r);
-				LoadedLevel = name;
 			}
 			suspend++;
 			try { scenes[name](); }
@@ -382,14 +370,12 @@ namespace UnityEngine
 			coroutines.Clear();
 			invokes.Clear();
 			endOfFrameDestroys.Clear();
-			timedDestroys.Clear();
 			loads.Clear();
 			keysPending.Clear();
 			keysDown.Clear();
 			suspend = 0;
 			quitSent = false;
 			QuitRequested = false;
-			LoadedLevel = "";
 			Errors.Clear();
 			Time.Reset();
 			Resources.ClearCache();
@@ -415,7 +401,7 @@ namespace UnityEngine
 		public static float time { get { return (float)timeD; } }
 		public static float timeScale { get { return timeScale_; } set { timeScale_ = Math.Max(0f, value); } }
 		public static float realtimeSinceStartup { get { return (float)realD; } }
-		public static int frameCount { get; private set; }
+		internal static int frameCount { get; private set; }
 
 		internal static void Advance(float dt)
 		{

@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		public static string persistentDataPath { get { return Host.DataPath; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string loadedLevelName { get { return Host.LoadedLevel; } }
 
 		/// <summary>Clears the scene (all but DontDestroyOnLoad objects) and builds the registered scene, at the end of the frame.</summary>
 		public static void LoadLevel(string name) { Host.Load(name, false); }
@@ -40,7 +39,7 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Input
 	{
@@ -51,33 +50,24 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-		public static void LogException(Exception e) { Host.LogException(e); }
 	}
 
 	public struct LayerMask
 	{
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "NGUI", "Effect3D" };
 
-		public int value;
-		public static implicit operator int(LayerMask m) { return m.value; }
-		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-
 		/// <summary>The layer number of a name in the stand-in's fixed layer table; -1 if unknown.</summary>
 		public static int NameToLayer(string layerName)
 		{
 			return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
 		}
-		public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
 	}
 
 	/// <summary>A download: file:// URLs and local paths are read from disk; anything else fails (no network).</summary>
-	public sealed class WWW : IDisposable
+	public sealed class WWW
 	{
-		public string url { get; private set; }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
@@ -85,7 +75,6 @@ namespace UnityEngine
 
 		public WWW(string url)
 		{
-			this.url = url;
 			string path = url != null && url.StartsWith("file://") ? url.Substring(7) : url;
 			try
 			{
@@ -111,8 +100,6 @@ namespace UnityEngine
 				return texture_;
 			}
 		}
-
-		public void Dispose() { }
 	}
 
 	public static class Network

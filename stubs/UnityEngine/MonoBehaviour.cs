@@ -45,12 +45,9 @@ namespace UnityEngine
 		/// <summary>Runs the routine up to its first yield now, then from the frame loop, as Unity does.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null, false); }
-		public Coroutine StartCoroutine(string methodName, object value) { return StartCoroutine(methodName, value, true); }
-
-		Coroutine StartCoroutine(string methodName, object value, bool hasValue)
+		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			MethodInfo m = Messages.Pick(GetType(), methodName, value, hasValue);
+			MethodInfo m = Messages.Pick(GetType(), methodName, value, true);
 			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
@@ -75,16 +72,9 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(string methodName) { Host.StopCoroutines(this, methodName); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-		public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
 
 		/// <summary>Calls the method by name after the delay, in scaled time.</summary>
 		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
-		public void CancelInvoke() { Host.CancelInvokes(this, null); }
-		public void CancelInvoke(string methodName) { Host.CancelInvokes(this, methodName); }
-		public bool IsInvoking(string methodName) { return Host.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	/// <summary>Finds and calls message methods (private ones and base classes' included).</summary>
@@ -191,7 +181,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	/// <summary>A running coroutine; yielding it waits until it ends.</summary>

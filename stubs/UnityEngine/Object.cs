@@ -27,18 +27,10 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object other ? this == other : (o == null && !this); }
 		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-		public int GetInstanceID() { return GetHashCode(); }
-		public override string ToString() { return (name_ ?? "") + " (" + GetType().FullName + ")"; }
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		/// <summary>Destroyed at the end of the current frame (at once outside a frame), as Unity does.</summary>
-		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-		public static void Destroy(Object obj, float delay)
-		{
-			if (!obj) return;
-			if (delay > 0f) { Host.DestroyLater(obj, delay); return; }
-			Host.DestroyAtEndOfFrame(obj);
-		}
-		public static void DestroyImmediate(Object obj) { if (obj) Host.DestroyNow(obj); }
+		public static void Destroy(Object obj) { if (obj) Host.DestroyAtEndOfFrame(obj); }
 
 		public static void DontDestroyOnLoad(Object obj)
 		{
@@ -57,7 +49,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static T FindObjectOfType<T>() where T : Object { return FindObjectOfType(typeof(T)) as T; }
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -85,14 +76,6 @@ namespace UnityEngine
 			copy.name_ = original.name_ + "(Clone)";
 			return copy;
 		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object o = Instantiate(original);
-			Transform t = o is GameObject g ? g.transform : (o as Component)?.transform;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return o;
-		}
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 	}
 
 	/// <summary>Copies a GameObject hierarchy as Unity's Instantiate does.</summary>
@@ -149,10 +132,18 @@ namespace UnityEngine
 				list = new List<FieldInfo>();
 				for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsLiteral && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
+						if (Serialized(f)) list.Add(f);
 				fieldCache[type] = list;
 				return list;
 			}
+		}
+
+		// What Unity copies: every field of its own components; public or [SerializeField] fields of scripts.
+		static bool Serialized(FieldInfo f)
+		{
+			if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+			if (f.DeclaringType.Namespace == "UnityEngine") return true;
+			return (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly;
 		}
 
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
@@ -221,12 +212,6 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
 			T o = (T)Activator.CreateInstance(typeof(T), true);
-			o.name = "";
-			return o;
-		}
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			var o = (ScriptableObject)Activator.CreateInstance(type, true);
 			o.name = "";
 			return o;
 		}

@@ -16,13 +16,12 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		Vector3 velocity_;
-		bool useGravity_ = true, isKinematic_;
+		bool useGravity_ = true;
 		float drag_;
 		[NonSerialized] internal bool resting;   // stopped by a collision until something changes it
 
 		public Vector3 velocity { get { return velocity_; } set { velocity_ = value; resting = false; } }
 		public bool useGravity { get { return useGravity_; } set { useGravity_ = value; resting = false; } }
-		public bool isKinematic { get { return isKinematic_; } set { isKinematic_ = value; resting = false; } }
 		public float drag { get { return drag_; } set { drag_ = value; resting = false; } }
 		public float mass { get; set; } = 1f;
 		public RigidbodyConstraints constraints { get; set; }
@@ -63,10 +62,6 @@ namespace UnityEngine
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody { get { return collider ? collider.attachedRigidbody : null; } }
-		public GameObject gameObject { get { return collider ? collider.gameObject : null; } }
-		public Transform transform { get { return collider ? collider.transform : null; } }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public static class Physics
@@ -99,7 +94,7 @@ namespace UnityEngine
 			var moved = new Dictionary<Rigidbody, Vector3>();   // moved this step, with the position before
 			foreach (Rigidbody rb in bodies)
 			{
-				if (rb.isKinematic || rb.resting) continue;
+				if (rb.resting) continue;
 				Vector3 v = rb.velocity;
 				if (rb.useGravity) v += gravity * dt;
 				v *= Math.Max(0f, 1f - rb.drag * dt);
@@ -116,14 +111,15 @@ namespace UnityEngine
 			}
 
 			var now = new HashSet<(Collider, Collider)>();
+			var owners = colliders.ConvertAll(c => c.attachedRigidbody);
 			for (int i = 0; i < colliders.Count; i++)
 			{
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
+					Rigidbody ra = owners[i], rb = owners[j];
+					if ((ra == null && rb == null) || ReferenceEquals(ra, rb)) continue;
 					Collider a = colliders[i], b = colliders[j];
 					if (!a || !b || !a.enabled || !b.enabled) continue;
-					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-					if ((ra == null && rb == null) || ReferenceEquals(ra, rb)) continue;
 					if (!Overlap(a, b)) continue;
 					now.Add((a, b));
 					if (touching.Contains((a, b))) continue;
@@ -134,7 +130,6 @@ namespace UnityEngine
 					}
 					else if ((ra != null && moved.ContainsKey(ra)) || (rb != null && moved.ContainsKey(rb)))
 					{
-						Vector3 rel = (ra ? ra.velocity : Vector3.zero) - (rb ? rb.velocity : Vector3.zero);
 						foreach (Rigidbody body in new[] { ra, rb })
 						{
 							if (body == null || !moved.ContainsKey(body)) continue;
@@ -143,8 +138,8 @@ namespace UnityEngine
 							body.resting = true;
 							moved.Remove(body);
 						}
-						Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = rel });
-						Send(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -rel });
+						Send(a, "OnCollisionEnter", new Collision { collider = b });
+						Send(b, "OnCollisionEnter", new Collision { collider = a });
 					}
 					else now.Remove((a, b));   // resting contact seen first now: raise it when one of them moves
 				}

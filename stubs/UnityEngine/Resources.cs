@@ -262,9 +262,27 @@ namespace UnityEngine
 
 		static Type FindType(string name)
 		{
-			if (types == null || !types.ContainsKey(name)) types = ScanTypes();
+			if (types == null || !types.ContainsKey(name))
+			{
+				LoadReferences();
+				types = ScanTypes();
+			}
 			types.TryGetValue(name, out Type t);
 			return t;
+		}
+
+		// The game's assembly may not be loaded yet when a prefab names its types first.
+		static void LoadReferences()
+		{
+			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				if (asm.IsDynamic) continue;
+				foreach (AssemblyName r in asm.GetReferencedAssemblies())
+				{
+					try { Assembly.Load(r); }
+					catch (Exception) { }
+				}
+			}
 		}
 
 		// Component types by simple name: global namespace first, then UnityEngine, then the rest.
@@ -272,8 +290,10 @@ namespace UnityEngine
 		{
 			var found = new Dictionary<string, Type>();
 			var rank = new Dictionary<string, int>();
+			string engine = typeof(Component).Assembly.GetName().Name;
 			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
+				if (asm != typeof(Component).Assembly && !Array.Exists(asm.GetReferencedAssemblies(), r => r.Name == engine)) continue;
 				Type[] all;
 				try { all = asm.GetTypes(); }
 				catch (ReflectionTypeLoadException e) { all = e.Types; }

@@ -49,8 +49,6 @@ namespace UnityEngine
 			Vector3 lp = parent_ != null ? parent_.InverseTransformPoint(p) : p;
 			return Div(Quaternion.Inverse(localRotation_) * (lp - localPosition_), localScale_);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		static Vector3 Div(Vector3 a, Vector3 b)
 		{
@@ -73,8 +71,7 @@ namespace UnityEngine
 		/// <summary>Setting it keeps the world position, rotation and scale, as in Unity.</summary>
 		public Transform parent { get { return parent_; } set { SetParent(value, true); } }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
-		public void SetParent(Transform p, bool worldPositionStays)
+		void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (ReferenceEquals(p, parent_)) return;
 			for (Transform t = p; t != null; t = t.parent_)
@@ -113,12 +110,6 @@ namespace UnityEngine
 
 		public int childCount { get { return children_.Count; } }
 		public Transform GetChild(int index) { return children_[index]; }
-		public int GetSiblingIndex() { return parent_ != null ? parent_.children_.IndexOf(this) : 0; }
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.parent_) if (ReferenceEquals(t, p)) return true;
-			return false;
-		}
 
 		/// <summary>A child by name, or a descendant by slash path ("icon/pick"); inactive ones included. Null if none.</summary>
 		public Transform Find(string path)

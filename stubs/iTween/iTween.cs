@@ -77,6 +77,7 @@ public class iTween : MonoBehaviour
 	void Update()
 	{
 		if (stopped) return;
+		if (args == null) { End(); return; }	// a copy made by Instantiate: its tween stays with the original
 		float dt = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
 		if (delay > 0f)
 		{

@@ -119,6 +119,8 @@ namespace UnityEngine
 		AnimationState Find(string name)
 		{
 			foreach (AnimationState s in states) if (s.name == name) return s;
+			// The default clip is one of the animation's states under its own name, as in the editor.
+			if (clip != null && clip.name == name) { AddClip(clip, name); return states[states.Count - 1]; }
 			return null;
 		}
 

@@ -104,8 +104,9 @@ public static class Scenes
 		game.hammer_ = hammer.transform;
 		game.preview = preview;
 		ItemManager items = controller.AddComponent<ItemManager>();
-		items.sideLeft_ = Child(stage, "SpawnLeft", -1.2f, 3.0f).transform;
-		items.sideRight_ = Child(stage, "SpawnRight", 1.2f, 3.0f).transform;
+		// Items start in the band the bird flies through (y 2.8 to 3.5), 4.5 above the pans.
+		items.sideLeft_ = Child(stage, "SpawnLeft", -1.2f, 3.5f).transform;
+		items.sideRight_ = Child(stage, "SpawnRight", 1.2f, 3.5f).transform;
 		controller.AddComponent<WeightManager>();
 		controller.AddComponent<EffectManager>();
 

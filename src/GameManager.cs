@@ -197,7 +197,7 @@ public class GameManager : MonoBehaviour
 	void Update()
 	{
 		// 일반 모드일 때에만 새, 바람 출현.
-		if ( !FeverMode && itemLeft_ < 2 && itemRight_ < 2 )
+		if ( !FeverMode && Database.userInfo.ucTutorial == 1 && itemLeft_ < 2 && itemRight_ < 2 )
 		{
 			blockTimer_ += Time.deltaTime;
 			if ( blockTimer_ > 4.2f )

@@ -522,6 +522,8 @@ public partial class UILoadMgr : UIMgrBase
 		// 끊겼던 결제 검증
 		Network.Inst.CheckAndSendBillingVerifyREQ();
 
+		// 전체 순위 (프로필 이미지 준비가 이 목록을 읽는다)
+		yield return StartCoroutine(Database.Inst.ProcessRankList());
 		Database.Inst.PrepareProfileImage();
 		yield return StartCoroutine(Database.Inst.ProcessKakaoFlag());
 

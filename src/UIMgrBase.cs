@@ -39,25 +39,35 @@ public class UIMgrBase : MonoBehaviour
 		SoundMgr.Play(SoundMgr.Type.GE, "SND_EFT_BTN_CLICK");
 	}
 
-	// AniMgr.Play waits one clip length, so each tween has ended when its coroutine ends.
+	// AniMgr.Play waits one clip length, so each tween has ended when its coroutine ends. A frame
+	// clip slides the panel one screen width out to a side, or in from one to its place; the panel
+	// is left where the clip ends.
+	IEnumerator Slide(GameObject go, string clip, float x)
+	{
+		yield return StartCoroutine(AniMgr.Play(go, clip));
+		Vector3 pos = go.transform.localPosition;
+		pos.x = x;
+		go.transform.localPosition = pos;
+	}
+
 	protected IEnumerator Tween_In_Left(GameObject go)
 	{
-		return AniMgr.Play(go, AniMgr.FrameInLeft);
+		return Slide(go, AniMgr.FrameInLeft, 0);
 	}
 
 	protected IEnumerator Tween_In_Right(GameObject go)
 	{
-		return AniMgr.Play(go, AniMgr.FrameInRight);
+		return Slide(go, AniMgr.FrameInRight, 0);
 	}
 
 	protected IEnumerator Tween_Out_Left(GameObject go)
 	{
-		return AniMgr.Play(go, AniMgr.FrameOutLeft);
+		return Slide(go, AniMgr.FrameOutLeft, -Screen.width);
 	}
 
 	protected IEnumerator Tween_Out_Right(GameObject go)
 	{
-		return AniMgr.Play(go, AniMgr.FrameOutRight);
+		return Slide(go, AniMgr.FrameOutRight, Screen.width);
 	}
 
 	protected IEnumerator Tween_Btn_In(GameObject go)

@@ -96,6 +96,9 @@ public partial class GameServer
 	{
 		if (r == null)
 			return ERR_PACKET;
+		ushort refused;
+		if (r.szLoginID != null && world_.Refused.TryGetValue(r.szLoginID, out refused))
+			return refused;
 		bool guest = r.szLoginID == "guest";
 		User u = guest ? null : world_.FindLogin(r.szLoginID);
 		if (u == null)

@@ -83,6 +83,7 @@ class World
 	public List<Reward> TutorialGift = new List<Reward>();
 	public Dictionary<string, string[]> Coupons = new Dictionary<string, string[]>();
 	public List<string> Announces = new List<string>();
+	public Dictionary<string, ushort> Refused = new Dictionary<string, ushort>();	// login id -> connect error
 	public string LicenseKey = "stand-in-license-key";
 
 	// tables
@@ -124,6 +125,7 @@ class World
 		case "tutorial": TutorialGift.Add(ParseReward(f, 1)); break;
 		case "coupon": Coupons[f[1]] = f.Skip(2).ToArray(); break;
 		case "announce": Announces.Add(f[1]); break;
+		case "refuse": Refused[f[1]] = (ushort)n(2); break;
 		case "license": LicenseKey = f[1]; break;
 		case "user":
 			User u = Create(f[1]);
@@ -136,6 +138,7 @@ class World
 			u.MaxScore = n(7);
 			u.LastWeekScore = n(8);
 			u.Trophy = n(9);
+			if (f.Length > 10) u.FriendPoint = n(10);
 			u.LastGameScore = u.WeeklyScore;
 			u.Tutorial = 1;
 			break;

@@ -120,7 +120,7 @@ namespace UnityEngine
 		{
 			foreach (AnimationState s in states) if (s.name == name) return s;
 			// The default clip is one of the animation's states under its own name, as in the editor.
-			if (clip != null && clip.name == name) { AddClip(clip, name); return states[states.Count - 1]; }
+			if (clip != null && clip.name == name) { states.Add(new AnimationState { name = name, clip = clip }); return states[states.Count - 1]; }
 			return null;
 		}
 

@@ -22,7 +22,7 @@ namespace UnityEngine
 
 		public Vector3 velocity { get { return velocity_; } set { velocity_ = value; resting = false; } }
 		public bool useGravity { get { return useGravity_; } set { useGravity_ = value; resting = false; } }
-		public float drag { get { return drag_; } set { drag_ = value; resting = false; } }
+		public float drag { get { return drag_; } set { drag_ = value; } }
 		public float mass { get; set; } = 1f;
 		public RigidbodyConstraints constraints { get; set; }
 	}
@@ -77,7 +77,14 @@ namespace UnityEngine
 
 		internal static void Forget(Collider c) { touching.RemoveWhere(p => ReferenceEquals(p.Item1, c) || ReferenceEquals(p.Item2, c)); }
 
+		// In fixed steps of at most 0.02 s, as the engine's fixed update, so a fall takes as long at any frame rate.
 		internal static void Step(float dt)
+		{
+			for (int n = (int)Math.Ceiling(dt / 0.02f - 0.001f), i = 0; i < n; i++)
+				StepOnce(dt / n);
+		}
+
+		static void StepOnce(float dt)
 		{
 			var colliders = new List<Collider>();
 			var bodies = new List<Rigidbody>();

@@ -200,8 +200,8 @@ public class ChallengeItem : InGrid
         UIMenuMgr Mgr = SceneMgr.menu.Mgr;
         if (Mgr == null) yield break;
         
-        // There is no finally here, so if this coroutine is stopped the flag stays true and every
-        // challenge row is locked.
+        // There is no finally here: a coroutine stopped by hiding its row would leave the flag true
+        // and lock every challenge row, so the result view clears it before it hides a row.
         isGridWorking_ = true;
         Mgr.btnClickSound();
 
@@ -312,6 +312,7 @@ public class ChallengeItem : InGrid
 					if (index == -1) yield break;
 
                     Database.challengeList.Remove(challenge_.ullMsgIdx);
+					isGridWorking_ = false;
 					// Pass the new count and the removed index so the list shifts rows up.
 					transform.parent.GetComponent<UIVirtualList>().Invalidate(Database.challengeList.list.Count, index);
                     Database.Inst.ChallengeCount = Database.challengeList.list.Count;

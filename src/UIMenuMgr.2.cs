@@ -168,6 +168,9 @@ public partial class UIMenuMgr : UIMgrBase
 				foreach(GiftShopBuddyItem buddy in GiftShopBuddyItem.grid_.Values){
 					buddy.Reset();
 				}
+				foreach(Database.Buddy buddy in new List<Database.Buddy>(giftBuddyList_.Values)){
+					UpdateGiftSendDesc(false, buddy);
+				}
 				break;
 
 			case StateMgr.State.Gift_Gold:
@@ -280,6 +283,9 @@ public partial class UIMenuMgr : UIMgrBase
 					// 선물 보낼 친구 선택 초기화
 					foreach(GiftShopBuddyItem buddy in GiftShopBuddyItem.grid_.Values){
 						buddy.Reset();
+					}
+					foreach(Database.Buddy buddy in new List<Database.Buddy>(giftBuddyList_.Values)){
+						UpdateGiftSendDesc(false, buddy);
 					}
 				}
 				break;

@@ -251,14 +251,13 @@ public class GameTests
 			game.Do("click resetSeesaw");
 			Assert.Equal("Game_IMG_ResetCount_2", Sprite("resetSeesaw/bombCount"));
 			var drags = new List<float>();
-			var seen = new HashSet<Item>(Falling());
+			Item[] falling = Falling();
 			bool cleared = false;
 			Assert.True(game.RunUntil(() =>
 			{
 				cleared |= gm.GetItemCount(true) + gm.GetItemCount(false) == 0;
-				foreach (Item i in Falling())
-					if (seen.Add(i))
-						drags.Add(i.rigidbody.drag);
+				drags.AddRange(Falling().Except(falling).Select(i => i.rigidbody.drag));
+				falling = Falling();
 				return drags.SkipWhile(d => d == 5f).Count() >= 4;
 			}, 30));
 			Assert.True(cleared);
@@ -297,14 +296,13 @@ public class GameTests
 			Assert.Matches(@"/label: \+(60|80)\n", game.Show());
 
 			gm.itemMan_.enabled = false;
-			Assert.True(game.RunUntil(() => Falling().Length == 0, 10));
+			Assert.True(PlayOn(game, () => Falling().Length == 0 && gm.GetWeight(true) + gm.GetWeight(false) == 0, 20, false));
 			Transform box = gm.itemMan_.GenerateItem(0, true);
 			box.GetComponent<Item>().Down();
 			Assert.Contains("Item_Box/Balloon/Label: ?", game.Show());
-			int before = gm.GetWeight(true);
 			uint boxes = score.randBoxCount_;
 			Assert.True(game.RunUntil(() => score.randBoxCount_ > boxes, 10));
-			Assert.Contains(gm.GetWeight(true) - before, Table.GetItemInfo().Select(i => i.WEIGHT).Where(w => w > 0));
+			Assert.Contains(gm.GetWeight(true), Table.GetItemInfo().Select(i => i.WEIGHT).Where(w => w > 0));
 			Assert.Empty(Host.Errors);
 		}
 	}

@@ -64,16 +64,28 @@ public class LobbyTests
 		Assert.True(game.RunUntil(() => Menu.State == UIMenuMgr.StateMgr.State.Lobby));
 	}
 
-	static string Label(string path)
+	static GameObject Object(string path)
 	{
-		GameObject go = ScreenText.Find(path);
-		return go ? go.GetComponent<UILabel>().text : null;
+		return Host.AllObjects.FirstOrDefault(go => ScreenText.OnScreen(go) && ScreenText.PathOf(go).EndsWith("/" + path));
 	}
 
 	/// <summary>Whether an on-screen object's path ends with the given one (a panel slid aside is not).</summary>
 	static bool Shown(string path)
 	{
-		return Host.AllObjects.Any(go => ScreenText.OnScreen(go) && ScreenText.PathOf(go).EndsWith("/" + path));
+		return Object(path) != null;
+	}
+
+	/// <summary>Clicks the object once it is on screen and no state change runs.</summary>
+	static void Tap(TestGame game, string path)
+	{
+		Assert.True(game.RunUntil(() => Shown(path) && !Busy), "nothing at " + path + "\n" + game.Show());
+		game.Do("click " + path);
+	}
+
+	static string Label(string path)
+	{
+		GameObject go = Object(path);
+		return go ? go.GetComponent<UILabel>().text : null;
 	}
 
 	/// <summary>A state change is running (Cor_SetState drops others meanwhile).</summary>
@@ -84,7 +96,7 @@ public class LobbyTests
 
 	static string Sprite(string path)
 	{
-		return Host.AllObjects.First(go => go.activeInHierarchy && ScreenText.PathOf(go).EndsWith("/" + path)).GetComponent<UISprite>().spriteName;
+		return Object(path).GetComponent<UISprite>().spriteName;
 	}
 
 	static string Logged(Action act)
@@ -113,8 +125,8 @@ public class LobbyTests
 			Assert.Contains("top/pos/Lv: 9\n", top);
 			Assert.Contains("btnGoldShop/Gold: 9,100\n", top);
 			Assert.Contains("btnStarShop/StarGem: 30\n", top);
-			first.Click("lobby/btnStart");
-			first.Click("itemShop/btnStart");
+			Tap(first, "lobby/btnStart");
+			Tap(first, "itemShop/btnStart");
 			Assert.True(first.RunUntil(() => first.Has("ui_game/top/menu/btnPause")));
 
 			// The program ends in the game, after its last save, a hammer used and the +10 s bought.
@@ -128,7 +140,7 @@ public class LobbyTests
 			using (var game = new TestGame(server: false, returning: true))	// the first game's server still runs
 			{
 				ToMenu(game, "result/pos/btnLobby");
-				Assert.Equal("1,090", Label("result/pos/finalScore"));	// 1000 and level 9's 9 %
+				Assert.True(game.RunUntil(() => Label("result/pos/finalScore") == "1,090"));	// 1000 and level 9's 9 %
 				top = game.Show();
 				Assert.Contains("btnStarShop/StarGem: 25\n", top);			// the +10 s: 5 stars
 				Assert.Contains("top/pos/ExpBar: 0.05\n", top);				// 44 of level 9's 900
@@ -136,6 +148,7 @@ public class LobbyTests
 				Assert.Equal(0, Settings.GetInt(id + "_bomb"));
 				Assert.Equal(3, Database.buddyList.list.Count);
 
+				game.Run(1.5f);	// a best score plays its sound for a second first
 				game.Do("click result/pos/btnLobby");
 				Assert.True(game.RunUntil(() => game.Has("lobby/Grid/List/item_0002")));
 				Assert.Equal(new[] { UIMenuMgr.StateMgr.State.Lobby }, Menu.StateList);
@@ -323,7 +336,7 @@ public class LobbyTests
 			Assert.Equal(Table.GetText(3000002), Label("balloonR/descR"));
 			Assert.False(game.Has("itemShop/btnStart"));
 			Assert.True(tap("cover", () => Label("balloonL/descL") == Table.GetText(3000003)));
-			Assert.True(Shown("itemShop/btnStart"));
+			Assert.True(game.RunUntil(() => Shown("itemShop/btnStart"), 3));
 			Assert.True(tap("coverT", () => Label("balloonL/descL") == Table.GetText(3000004)));
 			Assert.True(tap("cover", () => game.Has("ui_game_tutorial")));
 		});
@@ -344,14 +357,17 @@ public class LobbyTests
 
 			Func<string, UIMenuMgr.StateMgr.State[], bool> to = (command, states) =>
 			{
-				game.Do(command);
-				return game.RunUntil(() => Menu.StateList.SequenceEqual(states), 10) && game.RunUntil(() => !Busy, 10);
+				if (command.StartsWith("click "))
+					Tap(game, command.Substring(6));
+				else
+					game.Do(command);
+				return game.RunUntil(() => Menu.StateList.SequenceEqual(states) && !Busy, 10);
 			};
 			var lobby = UIMenuMgr.StateMgr.State.Lobby;
 			var shop = UIMenuMgr.StateMgr.State.ItemShop;
 			Assert.True(to("click btnRank", new[] { lobby, UIMenuMgr.StateMgr.State.EntireRank }));
 			Assert.True(to("click entireRank/pos/btnBack", new[] { lobby }));
-			Assert.True(Shown("lobby/Grid/List/item_0000"));
+			Assert.True(Shown("lobby/Grid/List/item_0000"), game.Show());
 			Assert.True(to("click lobby/btnStart", new[] { lobby, shop }));
 			Assert.True(to("click btnGoldShop", new[] { lobby, shop, UIMenuMgr.StateMgr.State.Shop_Gold }));
 			Assert.True(to("key escape", new[] { lobby, shop }));

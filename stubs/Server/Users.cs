@@ -167,7 +167,8 @@ class World
 			{
 			case "buddy": Link(a, b); break;
 			case "message": a.Inbox.Add(NewMessage(b.GameID, b.Nick, f[3] == "gift" ? (byte)2 : (byte)1, f.Length > 4 ? uint.Parse(f[4]) : 0, f.Length > 5 ? uint.Parse(f[5]) : 1)); break;
-			case "challenge": Challenges.Add(new Challenge { Idx = nextIdx_++, FromGID = b.GameID, ToGID = a.GameID, FromScore = uint.Parse(f[3]) }); break;
+			case "challenge": Challenges.Add(new Challenge { Idx = nextIdx_++, FromGID = b.GameID, ToGID = a.GameID, FromScore = uint.Parse(f[3]),
+				ToScore = f.Length > 4 ? uint.Parse(f[4]) : 0, Answered = f.Length > 4 }); break;
 			}
 		}
 	}

@@ -169,7 +169,8 @@ public class RankItem : InGrid
 		level_.text = string.Format("{0}", user.Level);
 		nickName_.text = user.szNickName;
 		trophyCount_.text = string.Format("{0:N0}", user.uiTrophy);
-		score_.text = string.Format("{0:N0}", user.ullRankingScore);
+		// An unranked player's score is ulong.MaxValue (ProcessRankList), shown as "-" like the rank.
+		score_.text = user.ullRankingScore != ulong.MaxValue ? string.Format("{0:N0}", user.ullRankingScore) : "-";
 		
 		button_.spriteName = ucChallengeFlag_ == 1 ? "Menu_B_VS_ON" : "Menu_B_VS_OFF";
 		button_.MakePixelPerfect();

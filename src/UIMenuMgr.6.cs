@@ -452,6 +452,8 @@ public partial class UIMenuMgr : UIMgrBase
         ShopItem.grid_ = null;
         MessageItem.gridMessage_   = null;
         MessageItem.gridChallenge_ = null;
+        GiftShopBuddyItem.grid_ = null;
+        GiftShopRequestBuddyItem.grid_ = null;
 
         delState_ = Cor_MenuInit;
         // Cor_Loop drives every later step through delState_, starting from Cor_MenuInit.
@@ -896,8 +898,6 @@ public partial class UIMenuMgr : UIMgrBase
             // BGM
             SoundMgr.Play(SoundMgr.Type.BGM, "SND_BGM_MENU", -2);
         }
-
-        delState_ = null;
     }
 
     private IEnumerator Cor_ChallengeResultSet()
@@ -993,8 +993,6 @@ public partial class UIMenuMgr : UIMgrBase
                 StateList.Add(StateMgr.State.VS_Lose);
             }
         }
-
-        delState_ = null;
     }
 }
 

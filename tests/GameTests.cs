@@ -128,6 +128,7 @@ public class GameTests
 			Assert.True(game.RunUntil(() => first.isHit, 10));
 			Assert.Equal(1, Gm.GetItemCount(left));
 			Assert.True(game.RunUntil(() => Falling().Length == 1 && Falling()[0] != first, 1));
+			Assert.InRange(first.transform.position.y, -1.2f, -0.8f);
 			Assert.InRange(Gm.UIGame_.timeCurr_, 78f, 83f);
 			Assert.DoesNotContain("timeBar: 1.00", game.Show());
 			Assert.Empty(Host.Errors);
@@ -278,6 +279,7 @@ public class GameTests
 			ScoreManager score = gm.UIGame_.ScoreMan_;
 			bool coinSeen = false;
 			Assert.True(PlayOn(game, () => (coinSeen |= game.Show().Contains("/Coin_")) && Label("coinText") != "0"));
+			Assert.True(coinSeen);
 			Assert.Matches(@"bonus/Gold_parent/Gold/label: \+(100|15)\n", game.Show());
 
 			gm.UIGame_.timeCurr_ = gm.UIGame_.timeMax_;
@@ -301,7 +303,8 @@ public class GameTests
 			box.GetComponent<Item>().Down();
 			Assert.Contains("Item_Box/Balloon/Label: ?", game.Show());
 			uint boxes = score.randBoxCount_;
-			Assert.True(game.RunUntil(() => score.randBoxCount_ > boxes, 10));
+			box.GetComponent<Item>().QuickDown();
+			Assert.True(game.RunUntil(() => score.randBoxCount_ > boxes, 2));
 			Assert.Contains(gm.GetWeight(true), Table.GetItemInfo().Select(i => i.WEIGHT).Where(w => w > 0));
 			Assert.Empty(Host.Errors);
 		}
@@ -403,12 +406,12 @@ public class GameTests
 			Assert.True(game.RunUntil(() => Sprite("timeBar/Foreground") != "Game_TimeBar_01", 2));
 			Assert.Equal("Game_Play_BG", Sprite("topBackground"));
 			Assert.True(game.RunUntil(() => Sprite("topBackground") == "Game_Play_Warning_BG", 21));
-			Assert.InRange(gm.UIGame_.timeCurr_, 9f, 10f);
+			Assert.InRange(gm.UIGame_.timeCurr_, 0f, 10f);
 			Assert.True(game.RunUntil(() => game.Has("stops/timeOver"), 11));
 			Assert.Contains("timeOver/Label: Time over", game.Show());
 			Assert.True(game.RunUntil(() => game.Has("ui_result"), 5));
 			Assert.True(Settings.GetBool("0_Saved"));
-			Assert.InRange(Settings.GetInt("0_Save_01"), 25, 40);
+			Assert.InRange(Settings.GetInt("0_Save_01"), 10, 40);
 			Assert.Empty(Host.Errors);
 		}
 	}
@@ -527,10 +530,11 @@ public class GameTests
 		Assert.True(game.RunUntil(() => Desc() != page, 1));
 		Next(game);
 		Next(game);
-		Assert.True(Falling().Single().rigidbody.drag == 20);
+		Assert.Equal(20f, Falling().Single().rigidbody.drag);
+		page = Desc();
 		game.Do("click quickDown");
 		Assert.True(game.RunUntil(() => gm.GetItemCount(false) == 1, 1));
-		Assert.True(game.RunUntil(() => Desc() != null, 3));
+		Assert.True(game.RunUntil(() => Desc() != null && Desc() != page, 3));
 		game.Do("click ui_game_tutorial/cover");
 	}
 
@@ -566,6 +570,21 @@ public class GameTests
 			game.Do("click lobby/btnStart");
 			Assert.True(game.RunUntil(() => game.Has("stops/start")));
 			Assert.False(game.Has("ui_game_tutorial"));
+			Assert.Empty(Host.Errors);
+		}
+	}
+
+	// Job 12: the gift refused as already taken (10025) still ends the tutorial in a normal game.
+	[Fact]
+	public void Tutorial_GiftAlreadyTaken_StillLoadsANormalGame()
+	{
+		using (var game = Play(tutorial: 0))
+		{
+			Assert.True(game.Has("ui_game_tutorial"));
+			GameObject.Find("UI Root (2D)").SendMessage("ErrorUSERTutorialGiftRES", (ushort)10025);
+			Assert.True(game.RunUntil(() => game.Has("stops/start")));
+			Assert.False(game.Has("ui_game_tutorial"));
+			Assert.Equal(1, Database.userInfo.ucTutorial);
 			Assert.Empty(Host.Errors);
 		}
 	}

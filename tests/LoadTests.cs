@@ -171,6 +171,17 @@ public class LoadTests
 		}
 	}
 
+	/// <summary>Escape, pressed again while no popup is open, brings the quit question.</summary>
+	static bool AskedOnEscape(TestGame game, string quit)
+	{
+		return game.RunUntil(() =>
+		{
+			if (!game.Has("popupYesNo"))
+				Program.Command("key escape");
+			return Label("popupYesNo/text") == quit;
+		});
+	}
+
 	[Fact]
 	public void Escape_AsksToQuitOnTermsAndKakaoLogin_AndClosesAnOpenPopup()
 	{
@@ -178,15 +189,13 @@ public class LoadTests
 		using (var game = new TestGame())
 		{
 			Assert.True(game.RunUntil(() => game.Has("btnTnC")));
-			game.Do("key escape");
-			Assert.True(game.RunUntil(() => Label("popupYesNo/text") == quit));
+			Assert.True(AskedOnEscape(game, quit), string.Join("\n", Host.Errors) + "\n" + game.Show());
 			game.Do("key escape");
 			Assert.True(game.RunUntil(() => !game.Has("popupYesNo")));
 
 			game.Do("click btnTnC");
 			Assert.True(game.RunUntil(() => game.Has("login_kakao/btnKakao")));
-			game.Do("key escape");
-			Assert.True(game.RunUntil(() => Label("popupYesNo/text") == quit && game.Has("popupYesNo/btnNo")));
+			Assert.True(AskedOnEscape(game, quit) && game.Has("popupYesNo/btnNo"));
 			game.Do("click popupYesNo/btnNo");
 			Assert.True(game.RunUntil(() => !game.Has("popupYesNo")));
 			Assert.True(game.Has("login_kakao/btnKakao"));

@@ -691,6 +691,8 @@ public partial class UIMenuMgr : UIMgrBase
 			yesNo = r;
 		}));
 		if(yesNo != 1){
+			UIPopupMgr.Cover_Off();
+			StartCoroutine(UIPopupMgr.HidePopup(goLobby.popupProvideInfo, true));
 			optionProcessing_ = false;
 			yield break;
 		}
@@ -712,6 +714,8 @@ public partial class UIMenuMgr : UIMgrBase
 		if(result == -1){
 			msg = Table.GetKakaoErrorString(status, message);
 			yield return StartCoroutine(UIPopupMgr.SetYes(msg));
+			UIPopupMgr.Cover_Off();
+			StartCoroutine(UIPopupMgr.HidePopup(goLobby.popupProvideInfo, true));
 			optionProcessing_ = false;
 			yield break;
 		}
@@ -729,6 +733,8 @@ public partial class UIMenuMgr : UIMgrBase
 		}
 		if(result != 0){
 			yield return StartCoroutine(UIPopupMgr.ShowError((uint)result));
+			UIPopupMgr.Cover_Off();
+			StartCoroutine(UIPopupMgr.HidePopup(goLobby.popupProvideInfo, true));
 			optionProcessing_ = false;
 			yield break;
 		}

@@ -401,6 +401,10 @@ public class ShopTests
 			Tap(game, "btnOption");
 			Tap(game, "btnProvideInfo");
 			Tap(game, "popupProvideInfo/btnOk");
+			Tap(game, "popupYesNo/btnNo");	// No at the last question closes the consent too
+			Assert.True(game.RunUntil(() => Object("popupYesNo/btnNo") == null && Object("popupProvideInfo/btnOk") == null && !game.Has("cover/cover")), game.Show());
+			Tap(game, "btnProvideInfo");
+			Tap(game, "popupProvideInfo/btnOk");
 			Tap(game, "popupYesNo/btnYes");
 			Assert.True(game.RunUntil(() => ScreenText.Find("btnTnC") != null));
 			Assert.False(File.Exists(token));

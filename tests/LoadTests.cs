@@ -171,17 +171,6 @@ public class LoadTests
 		}
 	}
 
-	/// <summary>Escape, pressed again while no popup is open, brings the quit question.</summary>
-	static bool AskedOnEscape(TestGame game, string quit)
-	{
-		return game.RunUntil(() =>
-		{
-			if (!game.Has("popupYesNo"))
-				Program.Command("key escape");
-			return Label("popupYesNo/text") == quit;
-		});
-	}
-
 	[Fact]
 	public void Escape_AsksToQuitOnTermsAndKakaoLogin_AndClosesAnOpenPopup()
 	{
@@ -189,13 +178,15 @@ public class LoadTests
 		using (var game = new TestGame())
 		{
 			Assert.True(game.RunUntil(() => game.Has("btnTnC")));
-			Assert.True(AskedOnEscape(game, quit), string.Join("\n", Host.Errors) + "\n" + game.Show());
+			game.Do("key escape");
+			Assert.True(game.RunUntil(() => Label("popupYesNo/text") == quit));
 			game.Do("key escape");
 			Assert.True(game.RunUntil(() => !game.Has("popupYesNo")));
 
 			game.Do("click btnTnC");
 			Assert.True(game.RunUntil(() => game.Has("login_kakao/btnKakao")));
-			Assert.True(AskedOnEscape(game, quit) && game.Has("popupYesNo/btnNo"));
+			game.Do("key escape");
+			Assert.True(game.RunUntil(() => Label("popupYesNo/text") == quit && game.Has("popupYesNo/btnNo")));
 			game.Do("click popupYesNo/btnNo");
 			Assert.True(game.RunUntil(() => !game.Has("popupYesNo")));
 			Assert.True(game.Has("login_kakao/btnKakao"));
@@ -288,12 +279,14 @@ public class LoadTests
 	}
 
 	[Fact]
-	public void BillingVerifyRecord_IsKeptUntilAVerifyAnswers_TheNextLoadingRetriesIt()
+	public void BillingVerifyRecord_TheNextLoadingRetriesIt_TheRefusalIsShownAndTheRecordKept()
 	{
+		uint cash;
 		using (var game = new TestGame())
 		{
 			SignIn(game);
 			Assert.True(game.RunUntil(() => Network.Inst.State == NetworkState.USER_Info_Received));
+			cash = Database.userInfo.Cash;
 			ShopInfo star = Table.GetShopInfo().First(s => s.Type == ShopInfo.eType.Star);
 			var json = SimpleJSON.JSON.Parse("{\"purchase\":{\"packageName\":\"game\",\"productId\":\"" + Database.Inst.GetProdID(star.ID.ToString())
 				+ "\",\"purchaseTime\":\"1\",\"orderId\":\"GPA.retry\",\"purchaseToken\":\"token\"},\"signature\":\"sig\"}");
@@ -304,10 +297,11 @@ public class LoadTests
 		Assert.Equal("GPA.retry", Settings.GetString("10001_b06", string.Empty));
 		using (var game = new TestGame(returning: true))
 		{
-			Assert.True(game.RunUntil(() => Settings.GetString("10001_b00", string.Empty) != "true"));
-			Assert.Equal(string.Empty, Settings.GetString("10001_b06", "cleared"));
-			Assert.True(game.RunUntil(() => game.Has(Notice)));
-			Assert.False(game.Has("popupYes"));
+			// The server stand-in refuses every receipt: Network shows the error and keeps the record.
+			Assert.True(game.RunUntil(() => Label("popupYes/text") == Table.GetErr(30002) + "\n(Error = 30002)"), game.Show());
+			Assert.Equal("true", Settings.GetString("10001_b00", string.Empty));
+			Assert.Equal("GPA.retry", Settings.GetString("10001_b06", string.Empty));
+			Assert.Equal(cash, Database.userInfo.Cash);
 			Assert.Empty(Host.Errors);
 		}
 	}

@@ -45,7 +45,7 @@ public partial class GameServer
 		case (SID.GDMS, MID.GDMS_DUPLICATE_CHECK_REQ): err = DuplicateCheck(s, Read<GDMSDuplicateCheckREQ>(body)); break;
 		case (SID.GDMS, MID.GDMS_GOOGLE_BILLING_INFO_REQ): err = BillingInfo(s); break;
 		case (SID.GDMS, MID.GDMS_GAME_SERVER_REQ): err = GameServerInfo(s); break;
-		case (SID.GDMS, MID.GDMS_GOOGLE_BILLING_VERIFY_REQ): err = BillingVerify(s, u, Read<GDMSGoogleBillingVerifyREQ>(body)); break;
+		case (SID.GDMS, MID.GDMS_GOOGLE_BILLING_VERIFY_REQ): err = ERR_NOT_VERIFIED; break;	// no store signature can be checked here: every receipt is refused
 		case (SID.MGMS, MID.MGMS_ALIVE_REQ): s.Send(SID.MGMS, MID.MGMS_ALIVE_RES, Empty, 0); err = 0; break;
 		case (SID.MGMS, MID.MGMS_DISCONNECT_REQ): s.Send(SID.MGMS, MID.MGMS_DISCONNECT_RES, Empty, 0); s.Close(); err = 0; break;
 		case (SID.USER, MID.USER_INFO_REQ): err = Info(s, u, Read<USERInfoREQ>(body)); break;
@@ -59,7 +59,7 @@ public partial class GameServer
 		case (SID.USER, MID.USER_FLAG_CHANGE_REQ): err = FlagChange(s, u, Read<USERFlagChangeREQ>(body)); break;
 		case (SID.USER, MID.USER_BUDDY_INFO_REQ): err = BuddyInfo(s, Read<USERBuddyInfoREQ>(body)); break;
 		case (SID.USER, MID.USER_TUTORIAL_GIFT_REQ): err = TutorialGift(s, u); break;
-		case (SID.SHOP, MID.SHOP_CASH_BUY_REQ): err = CashBuy(s, u, Read<SHOPCashBuyREQ>(body)); break;
+		case (SID.SHOP, MID.SHOP_CASH_BUY_REQ): err = ERR_NOT_VERIFIED; break;	// stars for money need a verified receipt
 		case (SID.SHOP, MID.SHOP_CURRENCY_EXCHANGE_REQ): err = Exchange(s, u, Read<SHOPCurrencyExchangeREQ>(body)); break;
 		case (SID.SHOP, MID.SHOP_ITEM_BUY_REQ): err = ItemBuy(s, u, body); break;
 		case (SID.SHOP, MID.SHOP_GIFT_DRAW_REQ): err = GiftDraw(s, u); break;
@@ -141,22 +141,6 @@ public partial class GameServer
 		return 0;
 	}
 
-	/// <summary>
-	/// Any purchase with a product and a token passes; its order id (issued when the receipt has
-	/// none) may then pay once for a cash buy or a paid gift.
-	/// </summary>
-	ushort BillingVerify(Session s, User u, GDMSGoogleBillingVerifyREQ r)
-	{
-		if (r == null || string.IsNullOrEmpty(r.szProdID) || string.IsNullOrEmpty(r.szPurchageToken))
-			return ERR_NOT_VERIFIED;
-		string order = string.IsNullOrEmpty(r.szOrderID) ? world_.NextOrder() : r.szOrderID;
-		if (!world_.IssuedOrders.Add(order))
-			return ERR_NOT_VERIFIED;
-		u.Orders.Add(order);
-		s.Send(SID.GDMS, MID.GDMS_GOOGLE_BILLING_VERIFY_RES, Body(new GDMSGoogleBillingVerifyRES { szOrderID = order }), 0);
-		return 0;
-	}
-
 	// ---- USER ---------------------------------------------------------------------------
 
 	ushort Info(Session s, User u, USERInfoREQ r)
@@ -169,7 +153,7 @@ public partial class GameServer
 			uiNextHeartSec = world_.HeartWait(u), usHeartDuration = world_.HeartSeconds, uiFriendPnt = u.FriendPoint,
 			uiLevel = u.Level, ullExp = u.Exp, ullWeeklyScore = u.WeeklyScore, uiWeeklyRank = (uint)world_.Circle(u).IndexOf(u) + 1,
 			uiTrophy = u.Trophy, ucTutorial = u.Tutorial, ucAddSec = u.AddSec, ucGameStatus = (byte)(u.Playing == null ? 0 : 1),
-			usNationCode = u.Nation, tCashBuy = u.CashBuyTime,
+			usNationCode = u.Nation,
 		};
 		s.Send(SID.USER, MID.USER_INFO_RES, Body(res), 0);
 		if (u.NotifiedWeek != World.ThisWeek())
@@ -409,19 +393,6 @@ public partial class GameServer
 
 	// ---- SHOP ---------------------------------------------------------------------------
 
-	/// <summary>
-	/// Stars bought for money: the order must have been verified and not spent.
-	/// </summary>
-	ushort CashBuy(Session s, User u, SHOPCashBuyREQ r)
-	{
-		if (r == null || r.szChargeID == null || !u.Orders.Remove(r.szChargeID))
-			return ERR_NOT_VERIFIED;
-		u.Cash += r.uiBuyCash;
-		u.CashBuyTime = World.Now();
-		s.Send(SID.SHOP, MID.SHOP_CASH_BUY_RES, Body(new SHOPCashBuyRES { uiOwnCash = u.Cash }), 0);
-		return 0;
-	}
-
 	ushort Exchange(Session s, User u, SHOPCurrencyExchangeREQ r)
 	{
 		if (r == null)
@@ -657,7 +628,7 @@ public partial class GameServer
 
 	/// <summary>
 	/// A seed (1) to a buddy earns friend points, once per wait; a gift (2) costs its SHO_CAS_TBL
-	/// star price, or a verified order when paid in money; both land in the receiver's inbox. An
+	/// star price (one paid in money is refused, as no receipt is verified); both land in the receiver's inbox. An
 	/// invite (6) is always followed by the invite reward notify.
 	/// </summary>
 	ushort MessageSend(Session s, User u, MSNGMessageSendREQ r)
@@ -696,18 +667,12 @@ public partial class GameServer
 			return ERR_PACKET;
 		uint count = Math.Max(1, r.uiValue);
 		if (r.uiCharge > 0)
-		{
-			if (r.szChargeID == null || !u.Orders.Remove(r.szChargeID))
-				return ERR_NOT_VERIFIED;
-		}
-		else
-		{
-			uint[] shop;
-			uint price = world_.Shop.TryGetValue(r.uiItemID, out shop) ? shop[6] * count : 0;
-			if (u.Cash < price)
-				return ERR_NO_CASH;
-			u.Cash -= price;
-		}
+			return ERR_NOT_VERIFIED;
+		uint[] shop;
+		uint price = world_.Shop.TryGetValue(r.uiItemID, out shop) ? shop[6] * count : 0;
+		if (u.Cash < price)
+			return ERR_NO_CASH;
+		u.Cash -= price;
 		to.Inbox.Add(world_.NewMessage(u.GameID, u.Nick, 2, r.uiItemID, count));
 		s.Send(SID.MSNG, MID.MSNG_MESSAGE_SEND_RES, Body(res), 0);
 		return 0;

@@ -16,7 +16,6 @@ class User
 	public ushort Nation;
 	public byte Tutorial, AddSec, HeartFlag = 1, KakaoFlag = 1, ChallengeFlag = 1, ImgFlag;
 	public string ImgUrl = string.Empty;
-	public long CashBuyTime;
 	public uint WeeklyScore, LastWeekScore, LastGameScore, PlayCount, BestCombo, Frogs, Chicks, RandBoxes, ChallengeWins;
 	public ulong MaxScore, EarnedGold, TotalPlay;
 	public uint[] WeeklyPlaces = new uint[5];
@@ -31,7 +30,6 @@ class User
 	public Dictionary<uint, uint> Items = new Dictionary<uint, uint>();
 	public HashSet<uint> Boosts = new HashSet<uint>();	// double exp / gold bought or used for the next game
 	public USERGameStartREQ Playing;
-	public HashSet<string> Orders = new HashSet<string>();	// verified purchases not yet spent
 	public HashSet<string> CouponsUsed = new HashSet<string>();
 }
 
@@ -67,10 +65,9 @@ class World
 	public readonly object Lock = new object();
 	public readonly Dictionary<ulong, User> Users = new Dictionary<ulong, User>();
 	public readonly List<Challenge> Challenges = new List<Challenge>();
-	public readonly HashSet<string> IssuedOrders = new HashSet<string>();
 	readonly List<string[]> pending_ = new List<string[]>();
 	readonly Random rnd_ = new Random();
-	ulong nextGID_ = 5000001, nextIdx_ = 1, nextGuest_ = 30000001, nextOrder_ = 1;
+	ulong nextGID_ = 5000001, nextIdx_ = 1, nextGuest_ = 30000001;
 
 	// rules, from the seed file
 	public uint NewGold = 2000, NewCash = 10, NewHearts = HEART_MAX;
@@ -217,7 +214,6 @@ class World
 	}
 
 	public ulong NextIdx() { return nextIdx_++; }
-	public string NextOrder() { return "ORDER-" + (nextOrder_++); }
 
 	/// <summary>
 	/// Brings a user up to now: seeds refilled, a new week (last week's score kept), a new day.

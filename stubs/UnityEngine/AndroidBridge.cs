@@ -2,8 +2,6 @@
 // and Google billing (iabUnityExtension). Answers reach the MobileManager object by SendMessage on a later frame.
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -15,18 +13,9 @@ namespace UnityEngine
 		/// <summary>Country code the activity reports (the player sets it from --country).</summary>
 		public static string Country = "KR";
 
-		/// <summary>For tests only: the next purchase request answers paid, with this order id.</summary>
-		public static void AnswerNextPurchasePaidForTest(string orderId)
-		{
-			paidOrderId_ = orderId;
-		}
-
 		internal const string PlayerClass = "com.unity3d.player.UnityPlayer";
 		internal const string ActivityClass = "com.unity3d.player.UnityPlayerActivity";
 		const string Receiver = "MobileManager";
-		const string PackageName = "local.game";
-
-		static string paidOrderId_;
 
 		internal static void Call(string method, object[] args)
 		{
@@ -67,27 +56,9 @@ namespace UnityEngine
 				return;
 			}
 
-			string productId = Text(param, "productId");
-			if (paidOrderId_ == null || string.IsNullOrEmpty(productId))
-			{
-				Debug.Log("Billing: purchase of " + productId + " not paid");
-				AnswerBilling("BillingResponseError", action, Failure(1, "Payment not completed"));
-				return;
-			}
-
-			string orderId = paidOrderId_;
-			paidOrderId_ = null;
-			JsonObject purchase = new JsonObject
-			{
-				["packageName"] = PackageName,
-				["productId"] = productId,
-				["purchaseTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString(),
-				["orderId"] = orderId,
-				["purchaseToken"] = "token." + orderId,
-			};
-			string signature = Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(purchase.ToJsonString())));
-			Debug.Log("Billing: purchase of " + productId + " paid, order " + orderId);
-			AnswerBilling("BillingResponseSuccess", action, new JsonObject { ["purchase"] = purchase, ["signature"] = signature });
+			// No purchase is ever paid here.
+			Debug.Log("Billing: purchase of " + Text(param, "productId") + " not paid");
+			AnswerBilling("BillingResponseError", action, Failure(1, "Payment not completed"));
 		}
 
 		static JsonObject Failure(int response, string message)

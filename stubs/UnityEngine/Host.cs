@@ -364,6 +364,8 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			if (!quitSent) SendQuit();
+			// No routine resumes while the old scene is torn down (one could make objects that outlive it).
+			foreach (Coroutine c in coroutines) c.done = true;
 			foreach (GameObject r in roots.ToArray()) DestroyNow(r);
 			roots.Clear();
 			scenes.Clear();

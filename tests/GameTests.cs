@@ -325,6 +325,7 @@ public class GameTests
 		{
 			using (var game = Play())
 			{
+				Gm.UIGame_.timeCurr_ = 10000;	// a stolen item tips the seesaw, each overload costs 10 s: the clock must not end the round
 				foreach (LevelInfo level in levels)
 					level.Bird = 1000;
 				GameObject bird = Host.AllObjects.First(go => go.GetComponent<Bird>() != null);

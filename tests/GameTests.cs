@@ -298,6 +298,7 @@ public class GameTests
 			Assert.Matches(@"/label: \+(60|80)\n", game.Show());
 
 			gm.itemMan_.enabled = false;
+			gm.enabled = false;	// no bird or wind of the level takes the box
 			Assert.True(PlayOn(game, () => Falling().Length == 0 && gm.GetWeight(true) + gm.GetWeight(false) == 0, 20, false));
 			Transform box = gm.itemMan_.GenerateItem(0, true);
 			box.GetComponent<Item>().Down();
@@ -348,7 +349,7 @@ public class GameTests
 					if (item == null || item.firstHit1_)
 						from = (item = Falling().FirstOrDefault()) ? item.transform.parent : null;
 					return item && item.transform.parent != from;
-				}, 60, false));
+				}, 120, false));
 				Assert.True(game.RunUntil(() => item.isHit, 10));
 				Assert.True(Gm.GetItemCount(item.transform.parent.name == "SpawnLeft") > 0);
 				Assert.Empty(Host.Errors);

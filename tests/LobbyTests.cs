@@ -11,7 +11,7 @@ using Xunit;
 /// </summary>
 public class LobbyTests
 {
-	const string Notice = "popupAnnounce/frame/btnBack", Lobby = "lobbyGroup/lobby/btnStart";
+	const string Lobby = "lobbyGroup/lobby/btnStart";
 	const string Sora = "me|10004|Sora||talk-10004|false\nfriend|10002|Mina|app||false|true\nfriend|10003|Joon|app||false|true\n";
 
 	static string ProfilePath { get { return Path.Combine(TestEnv.DataPath, "KakaoProfile.txt"); } }
@@ -40,12 +40,7 @@ public class LobbyTests
 	{
 		game.Click("btnTnC");
 		game.Click("btnKakao");
-		ToMenu(game, Lobby);
-	}
-
-	static void ToMenu(TestGame game, string until)
-	{
-		Assert.True(game.RunUntil(() => { Program.Command(game.Has(Notice) ? "click " + Notice : "click load/Title"); return game.Has(until); }));
+		Assert.True(game.TouchTitle(() => game.Has(Lobby)));
 	}
 
 	/// <summary>Closes the weekly rank and attendance popups a first sign-in of the week and day brings.</summary>
@@ -60,7 +55,7 @@ public class LobbyTests
 	{
 		game.Click("btnTnC");
 		game.Click("btnOffline");
-		Assert.True(game.RunUntil(() => { Program.Command(game.Has("popupYesNo/btnYes") ? "click popupYesNo/btnYes" : "click load/Title"); return game.Has(Lobby); }));
+		Assert.True(game.TouchTitle(() => game.Has(Lobby), "popupYesNo/btnYes"));
 		Assert.True(game.RunUntil(() => Menu.State == UIMenuMgr.StateMgr.State.Lobby));
 	}
 
@@ -139,7 +134,7 @@ public class LobbyTests
 			Settings.Flush();
 			using (var game = new TestGame(server: false, returning: true))	// the first game's server still runs
 			{
-				ToMenu(game, "result/pos/btnLobby");
+				Assert.True(game.TouchTitle(() => game.Has("result/pos/btnLobby")));
 				Assert.True(game.RunUntil(() => Label("result/pos/finalScore") == "1,090"));	// 1000 and level 9's 9 %
 				top = game.Show();
 				Assert.Contains("btnStarShop/StarGem: 25\n", top);			// the +10 s: 5 stars
@@ -326,7 +321,7 @@ public class LobbyTests
 		{
 			game.Click("btnTnC");
 			game.Click("btnKakao");
-			ToMenu(game, "tutorial/angel/angel/balloonR/descR");
+			Assert.True(game.TouchTitle(() => game.Has("tutorial/angel/angel/balloonR/descR")));
 			Assert.Equal(0, Database.userInfo.ucTutorial);
 			Func<string, Func<bool>, bool> tap = (path, until) => game.RunUntil(() => { Program.Command("click tutorial/" + path); return until(); });
 			Assert.True(tap("coverT", () => game.Has("balloonL/descL")));										// onTutoPassOut

@@ -189,7 +189,7 @@ public class ResultTests
 		{
 			Tap(game, "btnTnC");
 			Tap(game, "btnOffline");
-			Assert.True(game.RunUntil(() => { Program.Command(game.Has("popupYesNo/btnYes") ? "click popupYesNo/btnYes" : "click load/Title"); return State == UIMenuMgr.StateMgr.State.Lobby; }));
+			Assert.True(game.TouchTitle(() => State == UIMenuMgr.StateMgr.State.Lobby, "popupYesNo/btnYes"));
 			game.Run(2);
 			Tap(game, "lobby/btnStart");
 			Assert.True(game.RunUntil(() => game.Has("ui_game/bottom/quickDown")));

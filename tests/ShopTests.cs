@@ -17,7 +17,7 @@ using Xunit;
 /// </summary>
 public class ShopTests
 {
-	const string Notice = "popupAnnounce/frame/btnBack", Lobby = "lobbyGroup/lobby/btnStart";
+	const string Lobby = "lobbyGroup/lobby/btnStart";
 	const string Joon = "me|10003|Joon||talk-10003|false\nfriend|10002|Mina|app||false|true\nfriend|10004|Sora|app||false|true\n"
 		+ "friend|10005|Hana|invite||true|true\nfriend|10006|Tae|invite||false|false\nfriend|10008|Yuna|invite||false|true\n";
 
@@ -63,7 +63,7 @@ public class ShopTests
 	{
 		game.Click("btnTnC");
 		game.Click("btnKakao");
-		Assert.True(game.RunUntil(() => { Program.Command(game.Has(Notice) ? "click " + Notice : "click load/Title"); return game.Has(Lobby); }), game.Show());
+		Assert.True(game.TouchTitle(() => game.Has(Lobby)), game.Show());
 	}
 
 	/// <summary>A state change runs (Cor_SetState drops others meanwhile).</summary>
@@ -464,7 +464,7 @@ public class ShopTests
 			File.Delete(capture);
 			using (var game = new TestGame(server: false, returning: true))	// the first game's server still runs
 			{
-				Assert.True(game.RunUntil(() => { Program.Command(game.Has(Notice) ? "click " + Notice : "click load/Title"); return game.Has("result/pos/btnLobby"); }));
+				Assert.True(game.TouchTitle(() => game.Has("result/pos/btnLobby")));
 				game.Run(1.5f);
 				Tap(game, "result/pos/btnLobby");
 				Tap(game, "levelUp/btnBoast");

@@ -79,6 +79,12 @@ public sealed class TestGame : IDisposable
 		return Host.AllObjects.Any(go => go.activeInHierarchy && ("/" + ScreenText.PathOf(go)).EndsWith("/" + path));
 	}
 
+	/// <summary>Touches the title until the condition holds, closing the popup that shows first (the day's notice unless told).</summary>
+	public bool TouchTitle(Func<bool> until, string popupButton = "popupAnnounce/frame/btnBack")
+	{
+		return RunUntil(() => { Program.Command(Has(popupButton) ? "click " + popupButton : "click load/Title"); return until(); });
+	}
+
 	/// <summary>Waits for the object, then clicks it.</summary>
 	public void Click(string path, float seconds = 60)
 	{

@@ -79,9 +79,9 @@ public class ItemManager : MonoBehaviour
 
 		this.genFlag_ = false;
 
-		// Skips the flip at index 0, so the first run of five falls on the side picked in
-		// InitFever1.
-		if (feverItem_ > 0 && feverItem_ % 5 == 0)
+		// Flips every five items, at the wrap to index 0 too; the first flip only turns the
+		// random side picked in InitFever1.
+		if (feverItem_ % 5 == 0)
 		{
 			this.isLeft_ = !this.isLeft_;
 		}

@@ -504,11 +504,17 @@ public class UIGame : UIBase
 				continue;
 			}
 
-			// Under ten seconds the warning sound starts once (temp) and BGM is muted; the
-			// background blinks every 0.3 s.
+			// Under ten seconds the warning sound starts once (temp) and BGM is muted until the
+			// clock is above ten again; the background blinks every 0.3 s.
 			if(timeCurr_ > 10f)
 			{
 				red = false;
+				if(temp)
+				{
+					as10.Stop();
+					SoundMgr.SetGlobal(SoundMgr.Type.BGM, "SND_BGM_MAINGAME");
+					temp = false;
+				}
 				yield return new WaitForSeconds(0.1f);
 			} else
 			{

@@ -549,13 +549,18 @@ public class UIGameTutorial : UIBase
 	void ErrorUSERTutorialGiftRES(ushort result)
 	{
 		Network.Inst.RemoveDelegate(SID.USER, MID.USER_TUTORIAL_GIFT_RES);
-		// Only result 10025 still completes the tutorial; any other error leaves the player on
-		// this page.
+		// Only result 10025 still completes the tutorial; any other error is shown and the last
+		// page waits for a touch to ask again.
 		if(result == 10025)
 		{
 			Database.userInfo.ucTutorial = 1;
 			SceneMgr.Inst.isDestroyDone = true;
 			Application.LoadLevel("SeesawPang");			
+		}
+		else
+		{
+			StartCoroutine(UIPopupMgr.ShowError(result));
+			StartCoroutine(Page30());
 		}
 	}
 }

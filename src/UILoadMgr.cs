@@ -102,10 +102,7 @@ public partial class UILoadMgr : UIMgrBase
 			offset += userSize;
 		}
 		
-		// This registers under SHOP_CASH_BUY_RES, but RecvMSNGBuddyAddRES removes
-		// MSNG_BUDDY_ADD_RES. The handler only runs when a message arrives under the registered
-		// id.
-		Network.Inst.AddDelegate(SID.MSNG, MID.SHOP_CASH_BUY_RES, RecvMSNGBuddyAddRES);
+		Network.Inst.AddDelegate(SID.MSNG, MID.MSNG_BUDDY_ADD_RES, RecvMSNGBuddyAddRES);
 
 		foreach (MSNGBuddyAddREQ.User args in addList)
 		{

@@ -482,6 +482,8 @@ public partial class UIMenuMgr : UIMgrBase
 
     IEnumerator Cor_Shop_Seed_Set_Left()
     {
+        goLobby.shop.SetActive(true);
+
         yield return StartCoroutine(Cor_Shop_Seed_Tab());
 
         yield return StartCoroutine(Tween_In_Left(goLobby.shop));

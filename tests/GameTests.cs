@@ -409,6 +409,16 @@ public class GameTests
 			Assert.Equal("Game_Play_BG", Sprite("topBackground"));
 			Assert.True(game.RunUntil(() => Sprite("topBackground") == "Game_Play_Warning_BG", 21));
 			Assert.InRange(gm.UIGame_.timeCurr_, 0f, 10f);
+			AudioSource warning = GameObject.Find("topBackground/Sound").GetComponent<AudioSource>();
+			Assert.True(warning.isPlaying);
+			Assert.Equal(0f, SoundMgr.asBGM.source.volume);
+			// Above ten seconds again (as a time bonus gives): the warning ends and the music is back.
+			gm.UIGame_.timeCurr_ += 15;
+			Assert.True(game.RunUntil(() => Sprite("topBackground") == "Game_Play_BG", 1));
+			Assert.False(warning.isPlaying);
+			Assert.True(SoundMgr.asBGM.source.volume > 0);
+			gm.UIGame_.timeCurr_ -= 15;
+			Assert.True(game.RunUntil(() => warning.isPlaying, 1));
 			Assert.True(game.RunUntil(() => game.Has("stops/timeOver"), 11));
 			Assert.Contains("timeOver/Label: Time over", game.Show());
 			Assert.True(game.RunUntil(() => game.Has("ui_result"), 5));
@@ -576,13 +586,20 @@ public class GameTests
 		}
 	}
 
-	// Job 12: the gift refused as already taken (10025) still ends the tutorial in a normal game.
+	// Job 12: a refused gift is told and the last page asks again at a touch; refused as already
+	// taken (10025) it still ends the tutorial in a normal game.
 	[Fact]
-	public void Tutorial_GiftAlreadyTaken_StillLoadsANormalGame()
+	public void Tutorial_GiftRefused_IsToldAndAskedAgain_AlreadyTakenStillLoadsANormalGame()
 	{
 		using (var game = Play(tutorial: 0))
 		{
 			Assert.True(game.Has("ui_game_tutorial"));
+			GameObject.Find("UI Root (2D)").SendMessage("ErrorUSERTutorialGiftRES", (ushort)5);
+			Assert.True(game.RunUntil(() => game.Has("popupYes/btnOk"), 2));
+			Assert.Contains("(Error = 5)", game.Show());
+			game.Do("click popupYes/btnOk");
+			Assert.True(game.RunUntil(() => Desc() == Table.GetText(3000022u), 2));
+			Assert.Equal(0, Database.userInfo.ucTutorial);
 			GameObject.Find("UI Root (2D)").SendMessage("ErrorUSERTutorialGiftRES", (ushort)10025);
 			Assert.True(game.RunUntil(() => game.Has("stops/start")));
 			Assert.False(game.Has("ui_game_tutorial"));

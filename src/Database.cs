@@ -723,10 +723,11 @@ public partial class Database : MonoBehaviour
 			if (BuddySize * uiCount != buf.Length - hdrSize)
 				return;
 
+			// A second notify replaces the rows of the one before.
+			list.Clear();
 			for (int i = 0; i < uiCount; i++)
 			{
 				MSNGWeeklyRankNotify.Buddy buddy = RawSerializer.ToStruct<MSNGWeeklyRankNotify.Buddy>(buf, hdrSize + i * BuddySize);
-				// Appends without clearing. A second notify adds to the previous rows.
 				list.Add(buddy);
 			}
 			received = true;

@@ -655,6 +655,7 @@ public class Network : MonoBehaviour
 
 	private void SendMGMSAliveREQ()
 	{
+		this.AddDelegate(SID.MGMS, MID.MGMS_ALIVE_RES, RecvMGMSAliveRES);
 		Send(SID.MGMS, MID.MGMS_ALIVE_REQ);
 		++aliveSendCount_;
 	}
@@ -1374,7 +1375,6 @@ public class Network : MonoBehaviour
 
 	private void RecvMSNGWeeklyRankNOTIFY(byte[] buf)
 	{
-		RemoveDelegate(SID.MSNG, MID.MSNG_WEEKLY_RANK_NOTIFY);
 		Database.weeklyRank.Set(buf);
 	}
 
@@ -1735,10 +1735,6 @@ public class Network : MonoBehaviour
                 }
                 return false;
 			}
-		}
-		else
-		{
-			aliveSendTimer_ = 0;
 		}
 		return true;
 	}

@@ -198,6 +198,31 @@ public class LobbyTests
 		});
 	}
 
+	/// <summary>Keep-alives every ten seconds: answered, they keep an idle player on; the first one after the
+	/// server restarts finds the link gone, and the game joins again, its weekly rank notify replacing the rows.</summary>
+	[Fact]
+	public void KeepAlive_AnIdleLobbyStaysOn_AServerRestartIsNoticedAndJoinedAgain()
+	{
+		Play(Sora, game =>
+		{
+			SignIn(game);
+			ClosePopups(game);
+			Assert.False(game.RunUntil(() => Network.Inst.State != NetworkState.USER_Info_Received, 50));
+
+			game.Server.Stop();
+			var server = new GameServer();
+			server.Start();
+			try
+			{
+				Assert.True(game.RunUntil(() => Network.Inst.State == NetworkState.MGMS_Disconnected, 11));
+				Assert.True(game.RunUntil(() => Network.Inst.State == NetworkState.USER_Info_Received && Database.weeklyRank.received));
+				Assert.Equal((int)Database.weeklyRank.uiCount, Database.weeklyRank.list.Count);
+				Assert.False(game.RunUntil(() => Network.Inst.State != NetworkState.USER_Info_Received, 30));
+			}
+			finally { server.Stop(); }
+		});
+	}
+
 	[Fact]
 	public void Seeds_FiveHearts_ASeedToAFriendAsksForTheKakaoMessageFirst_OwnRowTurnsReceivingOffAndOn()
 	{

@@ -417,11 +417,11 @@ public partial class Database : MonoBehaviour
 			if(msgSize * res.uiCount != buf.Length - hdrSize)
 				return;
 			count = (int)res.uiCount;
+			// A later reply replaces the messages of the one before.
+			list.Clear();
 			for (int i = 0; i < count; i++)
 			{
 				MSNGAnnounceRES.Message msg = RawSerializer.ToStruct<MSNGAnnounceRES.Message>(buf, hdrSize + i * msgSize);
-				// Messages are appended without clearing, so calling Set again adds to the
-				// existing list.
 				list.Add(msg);
 			}
 			// An empty list is ready at once. Otherwise isSet is only set once DownloadAnnounce
@@ -440,8 +440,8 @@ public partial class Database : MonoBehaviour
 	public static AnnounceList announceList { get { return Inst.announceList_; } }
 
 	/// <summary>
-	/// Downloads the images one at a time. A failed download leaves no texture but still counts as
-	/// done.
+	/// Downloads the images one at a time. A failed download, or one that is not an image, leaves no
+	/// texture but still counts as done.
 	/// </summary>
 	IEnumerator DownloadAnnounce()
 	{
@@ -451,10 +451,11 @@ public partial class Database : MonoBehaviour
 		{
 			WWW www = new WWW(msg.szURL);
 			yield return www;
-			if (www.texture != null)
+			Texture2D tex = new Texture2D(4, 4);
+			if (string.IsNullOrEmpty(www.error) && tex.LoadImage(www.bytes))
 			{
-				// Dictionary.Add throws if two messages share a URL.
-				announceList.dicTex.Add(msg.szURL, www.texture);
+				// A URL stored before, or shared by two messages, keeps the latest image.
+				announceList.dicTex[msg.szURL] = tex;
 			}
 		}
 		
@@ -1534,12 +1535,14 @@ public partial class Database : MonoBehaviour
 
 		WWW www = new WWW(profileImageUrl);
 		yield return www;
-		if (www.texture == null)
+		// A failed download, or data that is not an image, keeps no photo and caches nothing.
+		texture = new Texture2D(4, 4);
+		if (!string.IsNullOrEmpty(www.error) || !texture.LoadImage(www.bytes))
 			yield break;
-		profileImage_.Add(profileImageUrl, www.texture);
+		profileImage_.Add(profileImageUrl, texture);
 		yield return wait;
 
-		ImageLoader.Save(profileImageUrl, www.texture);
+		ImageLoader.Save(profileImageUrl, texture);
 		yield return wait;
 	}
 
@@ -1601,12 +1604,14 @@ public partial class Database : MonoBehaviour
 			texture.height = 68;
 		}
 		// The mask shader combines the photo with the frame's alpha texture. A new material is
-		// made on every change.
+		// made on every change, and the one it replaces is destroyed.
 		Material mat = new Material(Shader.Find("Unlit/Transparent Colored with Mask"));
 		if (mat == null)
 			return;
 		mat.SetTexture("_MainTex", texture.mainTexture);
 		mat.SetTexture("_AlphaTex", Resources.Load("UI/Texture/Menu_Frame_Alpha_01") as Texture2D);
+		if (texture.material != null)
+			Destroy(texture.material);
 		texture.material = mat;
 		
 		if (prev == null)

@@ -61,12 +61,13 @@ public static class ImageLoader
 		}
 		WWW www = new WWW(url);
 		yield return www;
-		// On download failure nothing is shown and nothing is cached.
-		if(!www.texture) yield break;
-		ui.mainTexture = www.texture;
+		// On download failure, or data that is not an image, nothing is shown and nothing is cached.
+		Texture2D image = new Texture2D(4, 4);
+		if(!string.IsNullOrEmpty(www.error) || !image.LoadImage(www.bytes)) yield break;
+		ui.mainTexture = image;
 		yield return new WaitForSeconds(0.5f);
 		// The cache is written after a short delay, once the texture is already displayed.
-		Util.WriteFile("th", filename, www.texture.EncodeToPNG());
+		Util.WriteFile("th", filename, image.EncodeToPNG());
 		yield return new WaitForSeconds(0.5f);
 	}
 }

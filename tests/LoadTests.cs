@@ -235,6 +235,9 @@ public class LoadTests
 			Assert.True(game.RunUntil(() => Database.messageList.isSet && Database.buddyList.isSet && Database.itemList.isSet && Database.announceList.isSet, 10));
 			Assert.Equal(3, Database.buddyList.list.Count);	// Mina, Joon, Sora (10001 is not created yet)
 			Assert.Equal(1, Database.announceList.count);
+			net.SendMSNGAnnounceREQ();				// a second reply replaces the first
+			game.Run(1);
+			Assert.Equal(1, Database.announceList.list.Count);
 			Assert.Empty(Host.Errors);
 		}
 	}

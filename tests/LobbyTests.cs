@@ -305,6 +305,21 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void Photo_ThatIsNoImage_LeavesTheFrameEmptyAndIsNotCached()
+	{
+		string url = "file://" + Path.Combine(TestEnv.DataPath, "mina-photo.txt");
+		File.WriteAllText(url.Substring(7), "not an image");
+		Play(Sora.Replace("Mina|app|", "Mina|app|" + url), game =>
+		{
+			SignIn(game);
+			ClosePopups(game);
+			Assert.Equal("Menu_Frame_Photo_empty", Sprite("item_0001/photoFrame"));	// Mina
+			Texture2D cached;
+			Assert.False(ImageLoader.IsCached(url, out cached));
+		});
+	}
+
+	[Fact]
 	public void GiftDraw_PicksOneOfThree_ThePrizeIsAddedAndTheOthersShowDecoys()
 	{
 		Play(Sora, game =>

@@ -18,8 +18,8 @@ public class ItemInfo
 		int i = 0;
 		ID = int.Parse (col [i++]);
 		WEIGHT = int.Parse (col [i++]);
-		CENTER = float.Parse (col [i++]);
-		RADIUS = float.Parse (col [i++]);
+		CENTER = float.Parse (col [i++], System.Globalization.CultureInfo.InvariantCulture);
+		RADIUS = float.Parse (col [i++], System.Globalization.CultureInfo.InvariantCulture);
 		MODEL = col [i++];
 		
 		Prefab = Resources.Load ("Item/" + MODEL);

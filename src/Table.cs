@@ -690,7 +690,7 @@ public class ExpInfo
 		Exp = ulong.Parse( col[count++] );
 		Bonus_Exp = ushort.Parse( col[count++] );
 		Name = col[count++];
-		Scale = float.Parse( col[count++] );
+		Scale = float.Parse( col[count++], System.Globalization.CultureInfo.InvariantCulture );
 		// The texture is loaded from UI/Texture at parse time and is null if it is missing.
 		Photo = Resources.Load( "UI/Texture/" + col[count++] ) as Texture2D;
     }

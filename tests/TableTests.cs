@@ -62,6 +62,22 @@ public class TableTests
 	}
 
 	[Fact]
+	public void TableDecimals_ReadWithAPoint_UnderALocaleWhoseSeparatorIsAComma()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			MethodInfo load = typeof(Table).GetMethod("LoadInfo", BindingFlags.NonPublic | BindingFlags.Static);
+			var exp = (List<ExpInfo>)load.MakeGenericMethod(typeof(ExpInfo)).Invoke(null, new object[] { Table.USE_EXP_TBL });
+			Assert.Equal(1.1f, exp[1].Scale);
+			var items = (List<ItemInfo>)load.MakeGenericMethod(typeof(ItemInfo)).Invoke(null, new object[] { Table.ITEM_TBL });
+			Assert.Equal(0.3f, items[0].CENTER);
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+	}
+
+	[Fact]
 	public void ShippedTables_LoadWithWhatTheGameLooksUp()
 	{
 		// Levels 1..N in order: ItemManager finds levels by number and sums stages from level 1.

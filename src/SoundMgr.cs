@@ -178,7 +178,8 @@ public class SoundMgr : MonoBehaviour
 	{
 		// 게임에서 필요한 사운드 클래스를 붙여준다.
 		if( goSound == null )	{
-			goSound = new GameObject("Sound");
+			// A name of its own: SetGO takes a child named "Sound" of the parent as its effect source.
+			goSound = new GameObject("GlobalSound");
 			goSound.Add<AudioListener>();
 			goSound.transform.parent = goMgr.transform;
 			asBGM = new AudioSourceEx(Type.BGM);    // 사운드 매니져에 BGM 게임 오브젝트를 지정해줌

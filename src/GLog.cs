@@ -23,9 +23,7 @@ public class GLog
 	[Conditional("USE_LOG")]
 	public static void Log(string tab, string msg, int skip = 1)
 	{
-		// Percent signs are doubled, keeping text identical if later passed through a printf-style
-		// formatter.
-		if(msg.IndexOf('%') >= 0) msg = msg.Replace("%", "%%");
+		// Debug.Log formats nothing, so percent signs are written as they are.
 		UnityEngine.Debug.Log(msg);
 	}
 	
@@ -36,14 +34,12 @@ public class GLog
 	[Conditional("USE_LOG")]
     public static void Watch(int tab, int id, string msg)
     {
-		if(msg.IndexOf('%') >= 0) msg = msg.Replace("%", "%%");
         UnityEngine.Debug.Log(msg);
     }
 	
 	[Conditional("USE_LOG")]
     public static void Watch(string tab, int id, string msg)
     {
-		if(msg.IndexOf('%') >= 0) msg = msg.Replace("%", "%%");
         UnityEngine.Debug.Log(msg);
     }
 	

@@ -174,6 +174,7 @@ public class MobileManager : MonoBehaviour
 		
 		
 		byte[] bytes = capture.EncodeToPNG();
+		Destroy (capture);
 		File.WriteAllBytes(path, bytes);
 		
 		BoastItem.imagePath_ = path;

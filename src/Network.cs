@@ -1083,7 +1083,7 @@ public class Network : MonoBehaviour
 		onMSNGMessageSendFail_ = onFail;
 
 		MSNGMessageSendREQ req = new MSNGMessageSendREQ();
-		req.szNickName = LoginID;
+		req.szNickName = Database.userInfo.szNickName;
 		req.ullTargetGID = ullTargetGID;
 		req.uiItemID = uiItemID;
 		req.uiValue = uiValue;

@@ -20,9 +20,8 @@ class RawSerializer
 	public static T ToStruct<T>(byte[] rawData, int position)
 	{
 		int size = SizeOf<T>();
-		// Returns default(T) when the whole array is shorter than the struct; position is not
-		// included in this check.
-		if (size > rawData.Length)
+		// Returns default(T) when the array holds no whole struct from position on.
+		if (position + size > rawData.Length)
 		{
 			return default(T);
 		}

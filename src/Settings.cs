@@ -84,7 +84,8 @@ public static class Settings
 
 	public static void SetString (string key, string value)
 	{
-		Set<string> (key, value);
+		// null is stored as an empty string, which the getters and Flush can read.
+		Set<string> (key, value ?? string.Empty);
 	}
 
 	public static void SetInt (string key, int value)

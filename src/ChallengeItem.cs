@@ -107,10 +107,15 @@ public class ChallengeItem : InGrid
             buddy_ = Database.buddyList.GetByLID(ulong.Parse(kakaoFriend.userid));
 
             // Friends with no buddy record are removed, and the next one moves into the same slot.
-            // When appFriends runs out, the indexer throws.
+            // When appFriends runs out, the row keeps only its name, so the list stays in order.
             while (buddy_ == null)
             {
                 KakaoFriends.Instance.RemoveAppFriend(kakaoFriend);
+                if (index > KakaoFriends.Instance.appFriends.Count)
+                {
+                    base.SetItem(index);
+                    return;
+                }
                 kakaoFriend = KakaoFriends.Instance.appFriends[index - 1];
                 buddy_ = Database.buddyList.GetByLID(ulong.Parse(kakaoFriend.userid));
             }
@@ -200,8 +205,7 @@ public class ChallengeItem : InGrid
         UIMenuMgr Mgr = SceneMgr.menu.Mgr;
         if (Mgr == null) yield break;
         
-        // There is no finally here: a coroutine stopped by hiding its row would leave the flag true
-        // and lock every challenge row, so the result view clears it before it hides a row.
+        // A coroutine stopped by hiding its row never reaches the end, so OnDisable clears the flag.
         isGridWorking_ = true;
         Mgr.btnClickSound();
 
@@ -210,6 +214,11 @@ public class ChallengeItem : InGrid
         else
             yield return StartCoroutine(ClickButton_Challenge());
 
+        isGridWorking_ = false;
+    }
+
+    void OnDisable()
+    {
         isGridWorking_ = false;
     }
 

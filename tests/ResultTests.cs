@@ -344,6 +344,41 @@ public class ResultTests
 		});
 	}
 
+	/// <summary>A result asked for as the other tab is touched: the rows hide with the action, yet take taps after.</summary>
+	[Fact]
+	public void Challenge_ResultAskedAsTheTabChanges_TheRowsStillTakeTaps()
+	{
+		Play(Mina, game =>
+		{
+			SignIn(game);
+			Tap(game, "btnChallenge");
+			Until(game, UIMenuMgr.StateMgr.State.Challenge);
+			Tab(game, "tabChallengeList", "GridChallenge/List/item_0002");
+			Program.Command("click GridChallenge/List/item_0002/button");
+			Program.Command("click tabBuddyList");
+			Assert.True(game.RunUntil(() => Shown("GridChallenge/List/item_0002") == null));
+			Tab(game, "tabChallengeList", "GridChallenge/List/item_0001/btnDelete");
+			Tap(game, "GridChallenge/List/item_0001/btnDelete");
+			Assert.True(game.RunUntil(() => game.Has("popupYesNo/btnYes"), 5));
+			game.Do("click popupYesNo/btnNo");
+		});
+	}
+
+	/// <summary>Ghost plays but the server knows no such player, and Sora is a buddy Kakao lists to invite.</summary>
+	[Fact]
+	public void ChallengeFriends_LastAppFriendWithNoBuddyIsDropped_TheListStillOpens()
+	{
+		Play(Mina.Replace("10004|Sora|app", "10099|Ghost|app") + "friend|10004|Sora|invite||false|true\n", game =>
+		{
+			SignIn(game);
+			Tap(game, "btnChallenge");
+			Until(game, UIMenuMgr.StateMgr.State.Challenge);
+			Assert.Equal("Mina", Label(game, "GridBuddy/List/item_0000/nickName"));
+			Assert.Equal("Joon", Label(game, "GridBuddy/List/item_0001/nickName"));
+			Assert.Null(KakaoFriends.Instance.GetAppFriend("10099"));
+		});
+	}
+
 	[Fact]
 	public void Ranking_UnrankedOwnRow_PagesFetchedAsTheListScrolls_AnotherPlayerChallengedFromTheirRow()
 	{

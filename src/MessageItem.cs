@@ -215,9 +215,11 @@ public class MessageItem : InGrid
 	{	
         // 상품 체크
         ShopInfo.eType itemType = Database.Inst.GetShopItemType(uiItemID_);
-        // This exit leaves isGridWorking_ set, and no later tap on any inbox row goes through.
         if (itemType == ShopInfo.eType.None)
+        {
+            isGridWorking_ = false;
             yield break;
+        }
 
         int result = -1;
 		MSNGMessageConfirmRES res = null;

@@ -27,8 +27,9 @@ public class ShopTests
 
 	static StringWriter log_;
 
-	/// <summary>Signs Joon in to the lobby (past the weekly rank and attendance popups unless kept), runs the job, logging to log_.</summary>
-	static void Play(Action<TestGame> job, bool keepPopups = false)
+	/// <summary>Signs Joon in to the lobby (past the weekly rank and attendance popups unless kept), runs the job, logging to log_;
+	/// seedLines are added to the server's seed.</summary>
+	static void Play(Action<TestGame> job, bool keepPopups = false, string seedLines = null)
 	{
 		TestEnv.Init();
 		File.WriteAllText(ProfilePath, Joon);
@@ -37,10 +38,16 @@ public class ShopTests
 		TextWriter console = Console.Out;
 		log_ = new StringWriter();
 		Console.SetOut(log_);
+		string seed = Path.Combine(TestEnv.DataPath, "seed.txt");
+		if (seedLines != null)
+			File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.txt")) + seedLines);
+		GameServer own = seedLines != null ? new GameServer(seed) : null;
 		try
 		{
-			using (var game = new TestGame())
+			using (var game = new TestGame(own == null))
 			{
+				if (own != null)
+					own.Start();
 				SignIn(game);
 				if (!keepPopups)
 				{
@@ -54,6 +61,8 @@ public class ShopTests
 		}
 		finally
 		{
+			if (own != null)
+				own.Stop();
 			Console.SetOut(console);
 			File.Delete(ProfilePath);
 		}
@@ -197,6 +206,26 @@ public class ShopTests
 			Settings.SetBool(Database.userInfo.ullGameID + "_Saved", false);	// no result left for the next test's menu
 			Settings.Flush();
 		});
+	}
+
+	/// <summary>Alex's gift is of an item the shop table does not know: it gives nothing, and the other gifts can still be taken.</summary>
+	[Fact]
+	public void Inbox_AGiftOfAnUnknownItemLeavesTheOtherRowsWorking()
+	{
+		Play(game =>
+		{
+			uint gold = Database.userInfo.Gold;
+			Tap(game, "btnMessage");
+			Shown(game, "GridSeed/0002_Sora/button");
+			game.Run(1);	// the screen has slid in
+			Tap(game, "message/pos/tabGift");
+			Shown(game, "GridGift/0003_Alex/button");
+			Tap(game, "GridGift/0003_Alex/button");
+			game.Run(1);
+			Tap(game, "GridGift/0001_Sora/button");
+			Told(game, "Sora gave you\n1000 gold.");
+			Assert.Equal(gold + 1000, Database.userInfo.Gold);
+		}, seedLines: "message 10003 20001 gift 9999 1\n");
 	}
 
 	[Fact]

@@ -351,6 +351,7 @@ public class LobbyUser : InGrid
 			{
 				btnSeedLabel_.gameObject.SetActive(false);
 				showRestTime_ = false;
+				buddy_.tLastHeartTime = 0.0f;
 				SetSeedState(buddy_.ullFriendGID, buddy_.ucHeartFlag, 0.0f);
 				yield break;
 			}

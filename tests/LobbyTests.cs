@@ -18,15 +18,15 @@ public class LobbyTests
 
 	static UIMenuMgr Menu { get { return SceneMgr.menu.Mgr; } }
 
-	/// <summary>Starts the program for the Kakao profile given (null: the default new player) and runs the job.</summary>
-	static void Play(string profile, Action<TestGame> job, bool server = true)
+	/// <summary>Starts the program for the Kakao profile given (null: the default new player) and runs the job; seedLines are added to the server's seed.</summary>
+	static void Play(string profile, Action<TestGame> job, bool server = true, string seedLines = null)
 	{
 		TestEnv.Init();
 		if (profile != null)
 			File.WriteAllText(ProfilePath, profile);
 		try
 		{
-			using (var game = new TestGame(server))
+			using (var game = new TestGame(server, seedLines: seedLines))
 			{
 				job(game);
 				Assert.Empty(Host.Errors);
@@ -260,6 +260,27 @@ public class LobbyTests
 			Assert.True(game.RunUntil(() => me.ucHeartFlag == 1));
 			Assert.Equal("Menu_B_AP_ON", Sprite("item_0000/btnSeed"));
 		});
+	}
+
+	/// <summary>A seed waits three seconds before the next may go to that friend; the row redrawn after the wait can send again.</summary>
+	[Fact]
+	public void Seeds_AfterTheWaitTheRedrawnRowCanSendAgain()
+	{
+		Play(Sora, game =>
+		{
+			SignIn(game);
+			ClosePopups(game);
+			Tap(game, "item_0001/btnSeed");
+			Tap(game, "popupYesNo/btnNo");	// no Kakao message
+			Tap(game, "popupYes/btnOk");
+			Assert.Equal("Menu_Frame_03", Sprite("item_0001/btnSeed"));
+			Assert.True(game.RunUntil(() => Sprite("item_0001/btnSeed") == "Menu_B_Send_Normal", 5));
+			Tap(game, "btnRank");
+			Tap(game, "entireRank/pos/btnBack");
+			Assert.True(game.RunUntil(() => Shown("lobby/Grid/List/item_0001") && !Busy));
+			Assert.Equal("Menu_B_Send_Normal", Sprite("item_0001/btnSeed"));
+			Assert.Contains("item_0001/btnSeed (OnSeed)", game.Show());
+		}, seedLines: "heart 600 3 10\n");
 	}
 
 	[Fact]

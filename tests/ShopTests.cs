@@ -38,16 +38,10 @@ public class ShopTests
 		TextWriter console = Console.Out;
 		log_ = new StringWriter();
 		Console.SetOut(log_);
-		string seed = Path.Combine(TestEnv.DataPath, "seed.txt");
-		if (seedLines != null)
-			File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.txt")) + seedLines);
-		GameServer own = seedLines != null ? new GameServer(seed) : null;
 		try
 		{
-			using (var game = new TestGame(own == null))
+			using (var game = new TestGame(seedLines: seedLines))
 			{
-				if (own != null)
-					own.Start();
 				SignIn(game);
 				if (!keepPopups)
 				{
@@ -61,8 +55,6 @@ public class ShopTests
 		}
 		finally
 		{
-			if (own != null)
-				own.Stop();
 			Console.SetOut(console);
 			File.Delete(ProfilePath);
 		}

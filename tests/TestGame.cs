@@ -16,7 +16,8 @@ public sealed class TestGame : IDisposable
 
 	/// <param name="server">false: no server listens, as on a device without a connection</param>
 	/// <param name="returning">keep the cached Kakao sign-in of an earlier test</param>
-	public TestGame(bool server = true, bool returning = false)
+	/// <param name="seedLines">lines added to the server's seed</param>
+	public TestGame(bool server = true, bool returning = false, string seedLines = null)
 	{
 		TestEnv.Init();
 		if (!returning)
@@ -24,7 +25,10 @@ public sealed class TestGame : IDisposable
 		Network.isNetwork = true;
 		if (server)
 		{
-			Server = new GameServer();
+			string seed = seedLines == null ? null : Path.Combine(TestEnv.DataPath, "seed.txt");
+			if (seed != null)
+				File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.txt")) + seedLines);
+			Server = new GameServer(seed);
 			Server.Start();
 		}
 		Program.Start("127.0.0.1", TestEnv.DataPath);

@@ -101,8 +101,8 @@ public class UIPopupMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Setting this answers the top popup and calls its close callback; the waiting coroutine then
-    /// sees a non-READY value and closes it.
+    /// Setting this answers the top popup once and calls its close callback; the waiting coroutine
+    /// then sees a non-READY value and closes it. A popup already answered keeps its answer.
     /// </summary>
     public static int YesNo {
         get
@@ -113,6 +113,10 @@ public class UIPopupMgr : MonoBehaviour
         set
         {
             PopupInfo info = Inst.GetTopPopupInfo();
+            if (info.yesNo_ != READY)
+            {
+                return;
+            }
             info.yesNo_ = value;
 
             if (info.onClose_ != null)
@@ -606,7 +610,7 @@ public class UIPopupMgr : MonoBehaviour
 
         if (cover)
         {
-            StartCoroutine(Tween_Cover_On());
+            StartCoroutine(Tween_Cover_On(ignoretimescale));
         }
 
         yield return StartCoroutine(ShowPopup_(typePopup_, null, true, ignoretimescale));
@@ -615,12 +619,12 @@ public class UIPopupMgr : MonoBehaviour
 
         while (info.yesNo_ == READY)
         {
-            yield return new WaitForSeconds(0.5f);
+            yield return StartCoroutine(_Wait(0.5f, ignoretimescale));
         }
 
         if (cover)
         {
-            StartCoroutine(Tween_Cover_Off());
+            StartCoroutine(Tween_Cover_Off(ignoretimescale));
         }
 
         yield return StartCoroutine(HidePopup_(typePopup_, true, ignoretimescale));

@@ -304,6 +304,24 @@ public class LobbyTests
 		});
 	}
 
+	/// <summary>Escape while the answered popup is still on screen does not answer it again.</summary>
+	[Fact]
+	public void ChallengeFlag_YesThenEscapeAsThePopupCloses_TheYesHolds()
+	{
+		Play(Sora, game =>
+		{
+			SignIn(game);
+			ClosePopups(game);
+			Database.Buddy me = Database.buddyList.GetByGID(Network.Inst.GameID);
+			game.Do("click item_0000/btnVS");
+			Assert.True(game.RunUntil(() => game.Has("popupYesNo/btnYes")));
+			game.Do("click popupYesNo/btnYes");
+			game.Do("key escape");
+			Assert.True(game.RunUntil(() => me.ucChallengeFlag == 0 && !game.Has("popupYesNo"), 5));
+			Assert.Equal("Menu_B_VS_OFF", Sprite("item_0000/btnVS"));
+		});
+	}
+
 	[Fact]
 	public void Profile_ARowsPhotoShowsLevelScoreStatsAndAnimal()
 	{

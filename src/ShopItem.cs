@@ -373,12 +373,12 @@ public class ShopItem : InGrid
             }
             else
             {
-				// At 20 or more the max-level text is shown, but the pick still toggles and the
-				// text below overwrites it.
-				if(Database.userInfo.ucAddSec >= 20)
+				// Item 20000 at 20 or more only shows the max-level text and is not picked.
+				if(Info_.ID == 20000 && Database.userInfo.ucAddSec >= 20)
 				{
                 	UILabel label = mgr.goLobby.itemShop.Get<UILabel>("explanation");
 					label.text = string.Format(Table.GetText(1030005u, "{0}\n(Max Level)"), Info_.Disc_Item);
+					yield break;
 				}
                 
                 pick_.SetActive(!pick_.activeSelf);

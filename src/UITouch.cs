@@ -90,7 +90,7 @@ public class UITouch : MonoBehaviour
 	
 	void OnDragEnd()
 	{
-		if (!enabled || touchID_ != UICamera.currentTouchID || CanDrag == false) return;
+		if (!enabled || touchID_ != UICamera.currentTouchID) return;
 		touchID_ = int.MinValue;
 	}
 

@@ -101,6 +101,12 @@ public class ChallengeItem : InGrid
 		{ // my game id must be included at database
 			buddy_ = Database.buddyList.GetByGID(Network.Inst.GameID);
 		}
+		else if (index > KakaoFriends.Instance.appFriends.Count)
+		{
+			// Friends removed below left no app friend for this slot.
+			base.SetItem(index);
+			return;
+		}
 		else
 		{
             KakaoFriends.Friend kakaoFriend = KakaoFriends.Instance.appFriends[index - 1];

@@ -366,7 +366,7 @@ public class ResultTests
 
 	/// <summary>Ghost plays but the server knows no such player, and Sora is a buddy Kakao lists to invite.</summary>
 	[Fact]
-	public void ChallengeFriends_LastAppFriendWithNoBuddyIsDropped_TheListStillOpens()
+	public void ChallengeFriends_LastAppFriendWithNoBuddyIsDropped_TheListOpensAndRedraws()
 	{
 		Play(Mina.Replace("10004|Sora|app", "10099|Ghost|app") + "friend|10004|Sora|invite||false|true\n", game =>
 		{
@@ -376,6 +376,9 @@ public class ResultTests
 			Assert.Equal("Mina", Label(game, "GridBuddy/List/item_0000/nickName"));
 			Assert.Equal("Joon", Label(game, "GridBuddy/List/item_0001/nickName"));
 			Assert.Null(KakaoFriends.Instance.GetAppFriend("10099"));
+			Tab(game, "tabChallengeList", "GridChallenge/List/item_0000");
+			Tab(game, "tabBuddyList", "GridBuddy/List/item_0001");
+			Assert.Equal("Joon", Label(game, "GridBuddy/List/item_0001/nickName"));
 		});
 	}
 

@@ -169,8 +169,8 @@ public class UIPopupMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Answers the top popup with NO; returns false when nothing is open or the top popup is
-	/// inactive.
+	/// Answers the top popup with NO unless it is already answered; returns false when nothing is
+	/// open or the top popup is inactive.
 	/// </summary>
 	bool CloseOpened_()
 	{

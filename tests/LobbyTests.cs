@@ -347,6 +347,7 @@ public class LobbyTests
 	public void Photo_ThatIsNoImage_LeavesTheFrameEmptyAndIsNotCached()
 	{
 		string url = "file://" + Path.Combine(TestEnv.DataPath, "mina-photo.txt");
+		TestEnv.Init();
 		File.WriteAllText(url.Substring(7), "not an image");
 		Play(Sora.Replace("Mina|app|", "Mina|app|" + url), game =>
 		{

@@ -451,8 +451,8 @@ public partial class Database : MonoBehaviour
 		{
 			WWW www = new WWW(msg.szURL);
 			yield return www;
-			Texture2D tex = new Texture2D(4, 4);
-			if (string.IsNullOrEmpty(www.error) && tex.LoadImage(www.bytes))
+			Texture2D tex = ImageLoader.Downloaded(www);
+			if (tex != null)
 			{
 				// A URL stored before, or shared by two messages, keeps the latest image.
 				announceList.dicTex[msg.szURL] = tex;
@@ -1536,8 +1536,8 @@ public partial class Database : MonoBehaviour
 		WWW www = new WWW(profileImageUrl);
 		yield return www;
 		// A failed download, or data that is not an image, keeps no photo and caches nothing.
-		texture = new Texture2D(4, 4);
-		if (!string.IsNullOrEmpty(www.error) || !texture.LoadImage(www.bytes))
+		texture = ImageLoader.Downloaded(www);
+		if (texture == null)
 			yield break;
 		profileImage_.Add(profileImageUrl, texture);
 		yield return wait;

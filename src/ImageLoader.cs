@@ -30,6 +30,17 @@ public static class ImageLoader
 		Util.WriteFile("th", filename, texture.EncodeToPNG());
 	}
 	
+	/// <summary>
+	/// The image a finished download holds; null when the download failed or its data is no image.
+	/// </summary>
+	public static Texture2D Downloaded(WWW www)
+	{
+		Texture2D texture = new Texture2D(4, 4);
+		if(string.IsNullOrEmpty(www.error) && texture.LoadImage(www.bytes)) return texture;
+		Object.Destroy(texture);
+		return null;
+	}
+	
 	public static Texture2D LoadImage(string url)
 	{
 		string filename = ConvertFilename(url);
@@ -62,8 +73,8 @@ public static class ImageLoader
 		WWW www = new WWW(url);
 		yield return www;
 		// On download failure, or data that is not an image, nothing is shown and nothing is cached.
-		Texture2D image = new Texture2D(4, 4);
-		if(!string.IsNullOrEmpty(www.error) || !image.LoadImage(www.bytes)) yield break;
+		Texture2D image = Downloaded(www);
+		if(!image) yield break;
 		ui.mainTexture = image;
 		yield return new WaitForSeconds(0.5f);
 		// The cache is written after a short delay, once the texture is already displayed.

@@ -1,5 +1,5 @@
 // The game server stand-in's answers: one small handler per request Network.cs, UILoadMgr.cs,
-// UIMenuMgr.4.cs and UIGameTutorial.cs send, replying with the (service, message) pair their handler
+// UIMenuMgr.Requests.cs and UIGameTutorial.cs send, replying with the (service, message) pair their handler
 // is registered under. Error codes are those of the game's ERR_TBL.
 using System;
 using System.Collections.Generic;

@@ -251,7 +251,7 @@ public class ChallengeItem : InGrid
                 byte type = 0, value = 0;
                 // Flag type 3 is the challenge-accept flag; send the inverse of the current value.
                 Network.Inst.SendUSERFlagChangeREQ(
-                    3, (byte)(buddy_.ucChallengeFlag == 1 ? 0 : 1),
+                    (byte)UserFlag.Challenge, (byte)(buddy_.ucChallengeFlag == 1 ? 0 : 1),
                     (t, v) => { result = 0; type = t; value = v; },
                     e => result = e);
 

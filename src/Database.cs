@@ -1401,7 +1401,7 @@ public partial class Database : MonoBehaviour
 		int result = -1;
 		byte type = 0;
 		byte value = 0;
-		Network.Inst.SendUSERFlagChangeREQ(2, 0, (t, v) =>
+		Network.Inst.SendUSERFlagChangeREQ((byte)UserFlag.KakaoMessage, 0, (t, v) =>
 		{
 			result = 0;
 			type = t;

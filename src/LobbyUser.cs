@@ -169,7 +169,7 @@ public class LobbyUser : InGrid
 				byte value = 0;
 				// Flag type 3 is challenge; the reply echoes type and value, and only a matching
 				// type updates the row.
-				Network.Inst.SendUSERFlagChangeREQ(3, 
+				Network.Inst.SendUSERFlagChangeREQ((byte)UserFlag.Challenge, 
 					(byte)(1 == buddy_.ucChallengeFlag ? 0 : 1),
 					(byte t, byte v) => { result = 0; type = t; value = v; }, 
 					(ushort e) => { result = e; });

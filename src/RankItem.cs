@@ -228,7 +228,7 @@ public class RankItem : InGrid
 				byte type = 0, value = 0;
 				// Asks the server to flip the flag, and applies the value the server reply sends
 				// back.
-				Network.Inst.SendUSERFlagChangeREQ((byte)USERFlagChange.Challenge, ucChallengeFlag_ == 1 ? (byte)0 : (byte)1,
+				Network.Inst.SendUSERFlagChangeREQ((byte)UserFlag.Challenge, ucChallengeFlag_ == 1 ? (byte)0 : (byte)1,
 				(t, v) =>
 				{
 					result = 0;
@@ -247,7 +247,7 @@ public class RankItem : InGrid
 
 				if (result == 0)
 				{
-					if (type == (byte)USERFlagChange.Challenge)
+					if (type == (byte)UserFlag.Challenge)
 					{
 						button_.spriteName = value == 1 ? "Menu_B_VS_ON" : "Menu_B_VS_OFF";
 						ucChallengeFlag_ = value;

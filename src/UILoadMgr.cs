@@ -786,7 +786,7 @@ public partial class UILoadMgr : UIMgrBase
 			Database.userInfo.ucImgFlag = 0;
 			// The local image flag is cleared and the server is told to do the same, keeping the
 			// two in step.
-			Network.Inst.SendUSERFlagChangeREQ(4, 0, null, null);
+			Network.Inst.SendUSERFlagChangeREQ((byte)UserFlag.Image, 0, null, null);
 		}
 
 		// True only while the add and delete flags are not both set (1|2 == 3), so the caller

@@ -1,9 +1,9 @@
 /// <summary>
-/// USERFlagChangeREQ.ucFlagType codes of the option switches. The other codes are sent raw:
-/// 1 the seed flag (LobbyUser), 3 the challenge flag (USERFlagChange).
+/// USERFlagChangeREQ.ucFlagType codes. The seed flag's code, 1, is sent raw (LobbyUser).
 /// </summary>
 public enum UserFlag : byte
 {
 	KakaoMessage = 2,
+	Challenge = 3,
 	Image = 4,
 }

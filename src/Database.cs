@@ -265,7 +265,7 @@ public partial class Database : MonoBehaviour
 				uint pointText = uiFriendPnt % 100;
 
 				GameObject goPointObject = SceneMgr.menu.Mgr.goLobby.lobbyGiftPoint;
-				EvteRix.Get<UISlider>(goPointObject).value = (float)pointText / 100f;				
+				EvteRix.Get<UISlider>(goPointObject).value = pointText / 100f;				
 				EvteRix.Get<UILabel>(goPointObject, "text").text = string.Format("{0}/100", pointText);
 
 				GameObject goButton = SceneMgr.menu.Mgr.goLobby.lobbyGiftPointButton;

@@ -103,7 +103,7 @@ public class Network : MonoBehaviour
 	/// <summary>
 	/// Reports 0 while no socket exists.
 	/// </summary>
-	public ulong GameID { get { return (ulong)(sock_ == null ? 0L : (long)sock_.GameID); } }
+	public ulong GameID { get { return sock_ == null ? 0 : sock_.GameID; } }
 
 	///////////////////////////////////////////////
 	// private members
@@ -1537,7 +1537,7 @@ public class Network : MonoBehaviour
         {
             byte[] buf = System.Text.Encoding.UTF8.GetBytes(id);
             for (int i = 0; i < buf.Length; ++i)
-                val += (int)buf[i];
+                val += buf[i];
         }
         return 18330 + (val % 16);
     }

@@ -39,11 +39,11 @@ public class PacketApi
     {
         // Always checks the whole array; to checksum only part of a buffer, copy that part into
         // its own array first.
-        return CalcCrc32(data, (int)data.Length);
+        return CalcCrc32(data, data.Length);
     }
     public static ushort CalcCrc16(byte[] data)
     {
-        return CalcCrc16(data, (int)data.Length);
+        return CalcCrc16(data, data.Length);
     }
 
 }

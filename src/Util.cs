@@ -304,10 +304,10 @@ public class Util
 	public static Color Rgb (byte R, byte G, byte B, byte A=255)
 	{
 		// Maps 0–255 to 0–1, so 255 becomes 1.0.
-		float r = (float)R / 255f;
-		float g = (float)G / 255f;
-		float b = (float)B / 255f;
-		float a = (float)A / 255f;
+		float r = R / 255f;
+		float g = G / 255f;
+		float b = B / 255f;
+		float a = A / 255f;
 		return new Color(r, g, b, a);
 	}
 
@@ -475,8 +475,8 @@ public class Util
 	
 	public static void AdjustCamera2D(Camera cam, float baseRatio)
 	{
-		float width = (float)Screen.width;
-		float height = (float)Screen.height;
+		float width = Screen.width;
+		float height = Screen.height;
 		float ratio = width / height;
 		// Wider screens get side bars. With base 1.5 and screen 2.0, padding is 0.25, so the rect
 		// starts at 0.125 with width 0.75 and orthographic size becomes 1.333. Narrower screens
@@ -491,8 +491,8 @@ public class Util
 	
 	public static void AdjustCamera3D(Camera cam, float baseRatio, float baseOrthoSize)
 	{
-		float width = (float)Screen.width;
-		float height = (float)Screen.height;
+		float width = Screen.width;
+		float height = Screen.height;
 		float ratio = width / height;
 		// Wider screens get side bars at the base size. Narrower screens grow the orthographic
 		// size instead: base 1.5, ratio 1.0 and size 5 give 7.5.

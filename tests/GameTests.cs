@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// The balance game (SeesawPang: GameManager, ItemManager, UIGame and their helpers) played with the
-/// typed commands, job by job, then the rules it rests on, called where they live.
+/// typed commands, then the rules it rests on, called where they live.
 /// </summary>
 public class GameTests
 {
@@ -109,7 +109,6 @@ public class GameTests
 		return game;
 	}
 
-	// Job 1
 	[Fact]
 	public void Round_StartsFromTheLobbyOffline_PreviewsFallInTurn_TheClockRuns()
 	{
@@ -135,7 +134,6 @@ public class GameTests
 		}
 	}
 
-	// Job 2
 	[Fact]
 	public void Weights_TapCycles_DragUpPutsItOnThatPan_TheSeesawTiltsAndTheTotalsShow()
 	{
@@ -158,7 +156,6 @@ public class GameTests
 		}
 	}
 
-	// Job 3
 	[Fact]
 	public void Balance_Scores_BanksCoins_RaisesTheLevel_SavesEveryThirdClear()
 	{
@@ -183,7 +180,6 @@ public class GameTests
 		}
 	}
 
-	// Job 4
 	[Fact]
 	public void Overload_FifthItemOnASide_CostsTenSeconds_TheHammerClearsTheBoard()
 	{
@@ -210,7 +206,6 @@ public class GameTests
 		}
 	}
 
-	// Job 5
 	[Fact]
 	public void QuickDrop_TheButtonOrATapOnTheMarker_DropsTheFallingItemAtOnce()
 	{
@@ -234,7 +229,6 @@ public class GameTests
 		return ids.Select(id => new SHOPItemBuyREQ.Item { uiItemID = id }).ToList();
 	}
 
-	// Job 6
 	[Fact]
 	public void ShopItems_BombHammerViewBoxPlusThirtyFewerWeightsHardMode()
 	{
@@ -269,7 +263,6 @@ public class GameTests
 		}
 	}
 
-	// Job 7
 	[Fact]
 	public void Bonuses_CoinsBanked_FrogOnEveryFifthComboFromLevelFour_RandomBoxWeighsATableWeight()
 	{
@@ -316,7 +309,6 @@ public class GameTests
 		return Host.AllObjects.First(go => go.activeInHierarchy && ScreenText.PathOf(go).EndsWith("/" + path)).GetComponent<UILabel>().text;
 	}
 
-	// Job 8
 	[Fact]
 	public void Bird_CarriesOffAFallingItem_Wind_BlowsOneToTheOtherPan()
 	{
@@ -365,7 +357,6 @@ public class GameTests
 		}
 	}
 
-	// Job 9
 	[Fact]
 	public void Fever_AtComboTen_DropsItsPattern_HoldsTheClock_ThenEnds()
 	{
@@ -396,7 +387,6 @@ public class GameTests
 		}
 	}
 
-	// Job 10
 	[Fact]
 	public void Time_BarColoursAndWarning_AtZeroOfflineTimeOverSavesAndShowsTheResult()
 	{
@@ -428,7 +418,6 @@ public class GameTests
 		}
 	}
 
-	// Job 10, online
 	[Fact]
 	public void Time_AtZeroOnline_OffersTenSecondsOnceWithItsCountdown_ThenTimeOver()
 	{
@@ -458,7 +447,6 @@ public class GameTests
 		}
 	}
 
-	// Job 11
 	[Fact]
 	public void Pause_HoldsTheGame_ContinueOrEscapeResumes_QuitSavesAndShowsTheResult()
 	{
@@ -550,7 +538,6 @@ public class GameTests
 		game.Do("click ui_game_tutorial/cover");
 	}
 
-	// Job 12
 	[Fact]
 	public void Tutorial_FirstRunOnline_PagesForcedDropsAndDrags_GiftThenANormalGame()
 	{
@@ -566,7 +553,6 @@ public class GameTests
 		}
 	}
 
-	// Job 12, replayed
 	[Fact]
 	public void Tutorial_ReplayedFromTheOptions_ReturnsToTheLobby_ThenANormalGame()
 	{
@@ -586,7 +572,7 @@ public class GameTests
 		}
 	}
 
-	// Job 12: a refused gift is told and the last page asks again at a touch; refused as already
+	// A refused gift is told and the last page asks again at a touch; refused as already
 	// taken (10025) it still ends the tutorial in a normal game.
 	[Fact]
 	public void Tutorial_GiftRefused_IsToldAndAskedAgain_AlreadyTakenStillLoadsANormalGame()

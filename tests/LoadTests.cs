@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The Load scene's jobs (UILoadMgr) as the player starts them, then the rules they rest on: the
+/// The Load scene (UILoadMgr) as the player goes through it, then the rules they rest on: the
 /// login chain's replies under the numbers their handlers are registered with, the paged lists in
 /// Database, and the billing verify record kept until a verify answers.
 /// </summary>
@@ -194,7 +194,7 @@ public class LoadTests
 		}
 	}
 
-	/// <summary>Also issue 5's: MobileManager's country answer reaching RecvCountryIso's NC_TBL lookup.</summary>
+	/// <summary>Also MobileManager's country answer reaching RecvCountryIso's NC_TBL lookup.</summary>
 	[Fact]
 	public void Country_SetsTheNationCodeFromNcTbl_OnlyWhenNoneIsSet()
 	{

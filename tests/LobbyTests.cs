@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The Menu scene's lobby jobs (UIMenuMgr, LobbyUser) as the player joins them, then the rules they
+/// The Menu scene's lobby (UIMenuMgr, LobbyUser) as the player joins them, then the rules they
 /// rest on: the state stack, the seed refill, Database's buddy list indexes and the setters that
 /// write the labels. Sora (10004) is a seeded player past the tutorial with 250 friend points.
 /// </summary>
@@ -18,8 +18,8 @@ public class LobbyTests
 
 	static UIMenuMgr Menu { get { return SceneMgr.menu.Mgr; } }
 
-	/// <summary>Starts the program for the Kakao profile given (null: the default new player) and runs the job; seedLines are added to the server's seed.</summary>
-	static void Play(string profile, Action<TestGame> job, bool server = true, string seedLines = null)
+	/// <summary>Starts the program for the Kakao profile given (null: the default new player) and runs the steps; seedLines are added to the server's seed.</summary>
+	static void Play(string profile, Action<TestGame> steps, bool server = true, string seedLines = null)
 	{
 		TestEnv.Init();
 		if (profile != null)
@@ -28,7 +28,7 @@ public class LobbyTests
 		{
 			using (var game = new TestGame(server, seedLines: seedLines))
 			{
-				job(game);
+				steps(game);
 				Assert.Empty(Host.Errors);
 			}
 		}
@@ -104,7 +104,7 @@ public class LobbyTests
 		return log.ToString();
 	}
 
-	// ---- jobs ---------------------------------------------------------------------------
+	// ---- screens -------------------------------------------------------------------------
 
 	[Fact]
 	public void MenuStart_SendsTheResultAGameLeftUnsent_ThenItsResultLeadsToTheLobby()

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The Menu scene's game start, result, challenge and ranking jobs (UIMenuMgr, ShopItem, ChallengeItem,
+/// The Menu scene's game start, result, challenge and ranking (UIMenuMgr, ShopItem, ChallengeItem,
 /// RankItem) as the player joins them, then the rules they rest on: SHOPItemBuy's flags and cost, the
 /// score history's top ten and eleventh slot, the rank list's pages. Mina (10002) is a seeded player with
 /// challenges from Sora; Yuri (10007) has not played this week and her one friend, Ivan, has 20 points.
@@ -19,8 +19,8 @@ public class ResultTests
 
 	static UIMenuMgr.StateMgr.State State { get { return SceneMgr.menu.Mgr ? SceneMgr.menu.Mgr.State : UIMenuMgr.StateMgr.State.None; } }
 
-	/// <summary>Starts the program as the Kakao account given and runs the job; a game left unfinished is not reported next time.</summary>
-	static void Play(string profile, Action<TestGame> job, Func<GameServer> server = null, bool offline = false)
+	/// <summary>Starts the program as the Kakao account given and runs the steps; a game left unfinished is not reported next time.</summary>
+	static void Play(string profile, Action<TestGame> steps, Func<GameServer> server = null, bool offline = false)
 	{
 		TestEnv.Init();
 		File.WriteAllText(Path.Combine(TestEnv.DataPath, "KakaoProfile.txt"), profile);
@@ -31,7 +31,7 @@ public class ResultTests
 			{
 				if (own != null)
 					own.Start();
-				try { job(game); }
+				try { steps(game); }
 				finally { Settings.Delete(Database.userInfo.ullGameID + "_Saved"); Settings.Flush(); }
 				Assert.Empty(Host.Errors);
 			}

@@ -27,9 +27,9 @@ public class ShopTests
 
 	static StringWriter log_;
 
-	/// <summary>Signs Joon in to the lobby (past the weekly rank and attendance popups unless kept), runs the job, logging to log_;
+	/// <summary>Signs Joon in to the lobby (past the weekly rank and attendance popups unless kept), runs the steps, logging to log_;
 	/// seedLines are added to the server's seed.</summary>
-	static void Play(Action<TestGame> job, bool keepPopups = false, string seedLines = null)
+	static void Play(Action<TestGame> steps, bool keepPopups = false, string seedLines = null)
 	{
 		TestEnv.Init();
 		File.WriteAllText(ProfilePath, Joon);
@@ -49,7 +49,7 @@ public class ShopTests
 					game.Click("popupAttendCheck/btnOk");
 					Assert.True(game.RunUntil(() => !game.Has("popupAttendCheck") && Menu.State == UIMenuMgr.StateMgr.State.Lobby && !Busy));
 				}
-				job(game);
+				steps(game);
 				Assert.Empty(Host.Errors);
 			}
 		}
@@ -150,7 +150,7 @@ public class ShopTests
 		Assert.True(game.RunUntil(() => Menu.State == UIMenuMgr.StateMgr.State.Gift_Send && !Busy));
 	}
 
-	// ---- jobs ---------------------------------------------------------------------------
+	// ---- screens -------------------------------------------------------------------------
 
 	[Fact]
 	public void Inbox_TabsWithCounts_AcceptOneAndAll_ReadGoneWhenLeft_ChallengeStartsTheGame()

@@ -1033,7 +1033,7 @@ public partial class Database : MonoBehaviour
 			foreach (var item in listWorld)
 				if (item.ullGameID == ullGameID)
 				{
-					if (item.uiImgFlag == 1)
+					if (item.uiImgFlag == (uint)GameMgr.UpdateImageAccept.Accept)
 						return item.szImgUrl;
 					break;
 				}

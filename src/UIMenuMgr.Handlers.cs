@@ -602,7 +602,7 @@ public partial class UIMenuMgr : UIMgrBase
 		optionProcessing_ = true;
 		btnClickSound();
 		// The server holds this setting, so nothing changes locally until the request succeeds.
-		bool b = !(Database.userInfo.ucImgFlag == 1);
+		bool b = !(Database.userInfo.ucImgFlag == (byte)GameMgr.UpdateImageAccept.Accept);
 
 		// 서버에 전송
 		int result = -1;

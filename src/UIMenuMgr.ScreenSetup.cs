@@ -229,7 +229,7 @@ public partial class UIMenuMgr : UIMgrBase
         // Alarm and photo count as on only when their flag is exactly 1; any other value shows
         // off.
         var bAlarm = Database.buddyList.GetKakaoFlag(Network.Inst.GameID) == 1;
-        var bPhoto = Database.userInfo.ucImgFlag == 1;
+        var bPhoto = Database.userInfo.ucImgFlag == (byte)GameMgr.UpdateImageAccept.Accept;
 
         goLobby.optionPos.Get<UILabel>("gameInfo/info_5").text = KakaoLocalUser.Instance.userId;
 
@@ -322,8 +322,8 @@ public partial class UIMenuMgr : UIMgrBase
         foreach (var msg in Database.messageList.list.Values)
         switch (msg.ucMsgType)
         {
-            case 1: ++seed; break;
-            case 2: ++gift; break;
+            case (byte)MessageItem.MessageType.Seed: ++seed; break;
+            case (byte)MessageItem.MessageType.Gift: ++gift; break;
         }
 
         foreach (var chal in Database.challengeList.list)

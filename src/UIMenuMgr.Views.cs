@@ -160,7 +160,7 @@ public partial class UIMenuMgr : UIMgrBase {
 			foreach(var message in Database.messageList.list.Values) {
 				// Only messages with ucMsgType 1 belong on the seed tab. The gift tab uses type 2
 				// from the same list.
-				if(message.ucMsgType != 1) continue;
+				if(message.ucMsgType != (byte)MessageItem.MessageType.Seed) continue;
 				// Messages whose ullMsgIdx already has an entry in MessageItem.gridMessage_ are
 				// skipped, so one message never gets two rows. A null dictionary means nothing has
 				// been registered yet.
@@ -208,7 +208,7 @@ public partial class UIMenuMgr : UIMgrBase {
 			var idx = 1;
 			var messagePrefab = Resources.Load("UI/Grid/420_86_message_gift") as GameObject;
 			foreach(var message in Database.messageList.list.Values) {
-				if(message.ucMsgType != 2) continue;
+				if(message.ucMsgType != (byte)MessageItem.MessageType.Gift) continue;
 				if(MessageItem.gridMessage_ != null) {
 					if(MessageItem.gridMessage_.ContainsKey(message.ullMsgIdx)) {
 						continue;
